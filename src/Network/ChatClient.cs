@@ -197,7 +197,8 @@ namespace BrasaVia.Network
             // Matches the first occurrence of the key anywhere in the text, including inside
             // nested objects; a missing key gives "".
             var m = Regex.Match(json, "\"" + Regex.Escape(key) + "\"\\s*:\\s*\"((?:[^\\\\\"]|\\\\.)*)\"");
-            return m.Success ? m.Groups[1].Value.Replace("\\\"", "\"").Replace("\\\\", "\\").Replace("\\n", "\n").Replace("\\r", "\r") : "";
+            // Escapes are resolved in one pass, so an escaped backslash followed by n stays a backslash and an n.
+            return m.Success ? Regex.Replace(m.Groups[1].Value, "\\\\(.)", e => e.Groups[1].Value == "n" ? "\n" : e.Groups[1].Value == "r" ? "\r" : e.Groups[1].Value) : "";
         }
         static int GetJsonInt(string json, string key)
         {

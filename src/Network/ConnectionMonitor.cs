@@ -196,8 +196,9 @@ namespace BrasaVia.Network
             if (!task.Result)
             {
                 Debug.LogWarning("[ConnectionMonitor] Zone-Reconnect fehlgeschlagen.");
-                // Passing null offers no retry button, since _popupShown was already set and this
-                // popup only appears if the earlier one was reset.
+                // The earlier popup was closed by the reconnect click, so the flag is cleared for
+                // this one; passing null offers no retry button.
+                _popupShown = false;
                 ShowDisconnect("Reconnect fehlgeschlagen.\nBitte Spiel neu starten.", null);
             }
         }
@@ -251,10 +252,11 @@ namespace BrasaVia.Network
             int idx = json.IndexOf(marker, StringComparison.Ordinal);
             if (idx < 0) return false;
             // Im Umkreis von 200 Zeichen nach "status":"offline" suchen
-            int end = Math.Min(idx + 200, json.Length);
-            // Only the 200 characters from the zone id onward are searched, e.g. idx 50 in a
-            // 120-char response gives a 70-char snippet, so a status field placed before zoneId or
-            // further away is missed and a neighbouring zone's status inside the window can match.
+            // The window ends at the zone's own closing brace, so a neighbouring zone's status
+            // never matches; a status field placed before zoneId or further than 200 characters
+            // away is missed.
+            int close = json.IndexOf('}', idx);
+            int end = Math.Min(idx + 200, close < 0 ? json.Length : close);
             string snippet = json.Substring(idx, end - idx);
             return snippet.Contains("\"status\":\"offline\"");
         }

@@ -40,6 +40,9 @@ namespace BrasaVia.UI
         /// </summary>
         private MenuButton _currentActiveMenuButton;
 
+        /// <summary>Wird ausgelöst, wenn CloseMenu das Menü schließt.</summary>
+        public event System.Action OnMenuClosed;
+
         /// <summary>
         /// Buttons are discovered once here, so buttons added under mainBarContainer later are
         /// never registered, shown or hidden.
@@ -299,6 +302,7 @@ namespace BrasaVia.UI
                 Debug.Log("[FullScreenMenu] Menu geschlossen");
             }
             gameObject.SetActive(false);
+            OnMenuClosed?.Invoke();
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace BrasaVia.UI
         [SerializeField] private Button quitButton;
 
         private bool _busy;
-        private FSMenuController _fsMenuController;
+        private FullScreenMenuControllerDynamic _fsMenuController;
 
         /// <summary>
         /// Panels are hidden before anything else and the main menu is shown last, so exactly one
@@ -60,7 +60,7 @@ namespace BrasaVia.UI
             {
                 // Closing the settings menu returns to the main menu; the handler is removed again
                 // in OnDestroy.
-                _fsMenuController = settingsPanel.GetComponentInChildren<FSMenuController>();
+                _fsMenuController = settingsPanel.GetComponentInChildren<FullScreenMenuControllerDynamic>(true);
                 if (_fsMenuController != null)
                     _fsMenuController.OnMenuClosed += OnFSMenuClosed;
             }

@@ -1,7 +1,6 @@
 using System.Collections;
 using BrasaVia.Core;
 using BrasaVia.Dialogue;
-using BrasaVia.Economy;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -85,7 +84,7 @@ namespace BrasaVia.UI
         public TopMenuBarUI topMenuBarUI;
 
         [Tooltip("Fullscreen Menu Panel (enthält alle Tabs: Schiff, Inventar, Skills, etc.)")]
-        public FullscreenMenuPanel fullscreenMenu;
+        public FullScreenMenuControllerDynamic fullscreenMenu;
 
         [Tooltip("XP Bar (Fortschrittsbalken)")]
         public XPBarUI xpBarUI;

@@ -6,8 +6,6 @@ using UnityEngine.InputSystem;
 using TMPro;
 using BrasaVia.Core;
 using BrasaVia.Data;
-using BrasaVia.Multiplayer;
-using BrasaVia.Player;
 using BrasaVia.Environment;
 using BrasaVia.Enemys;
 using BrasaVia.Weapons;

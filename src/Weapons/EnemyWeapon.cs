@@ -86,7 +86,7 @@ namespace BrasaVia.Weapons
         /// <paramref name="direction"/> = Mündungsrichtung (weltweit, normalisiert).
         /// Schaden wird mit <c>config.damageModifier</c> der EnemyAI skaliert.
         /// </summary>
-        private void FireWeapon(Vector3 direction)
+        public void FireWeapon(Vector3 direction)
         {
             // A missing AI or config leaves damage unscaled (factor 1); e.g. damage 10 with
             // damageModifier 1.5 gives 15 per projectile.

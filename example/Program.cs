@@ -1,0 +1,58 @@
+// Startet das Spiel auf der Engine-Stand-in: Frame-Schleife in Echtzeit (60 Hz), Argumente des Launchers
+// (-token, -username, -channel) liest das Spiel selbst. Jede Zeile auf der Standardeingabe ist eine Eingabe des
+// Spielers: `click NAME` klickt den Button des Objekts NAME, `key TASTE` drückt eine Taste einen Frame lang,
+// `quit` beendet. Die Debug-Ausgaben des Spiels erscheinen auf der Konsole.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace Example
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            EngineHost.EchoLogs = true;
+            // Die Stand-in-Server laufen auf diesem Rechner (Umgebung überschreibt die Vorgabe).
+            PlayerPrefs.SetString("sc_auth_url", Setting("SC_AUTH_URL", "http://127.0.0.1:5080"));
+            PlayerPrefs.SetString("sc_master_url", Setting("SC_MASTER_URL", "http://127.0.0.1:5081"));
+            PlayerPrefs.SetString("sc_chat_url", Setting("SC_CHAT_URL", "ws://127.0.0.1:5082/ws"));
+            PlayerPrefs.SetString("sc_zone_url", Setting("SC_ZONE_URL", "tcp://127.0.0.1:5083"));
+            GameBoot.Boot();
+
+            var lines = new BlockingCollection<string>();
+            new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.Add("quit"); }) { IsBackground = true }.Start();
+            while (!EngineHost.QuitRequested)
+            {
+                while (!EngineHost.QuitRequested && lines.TryTake(out var line)) Handle(line.Trim());
+                EngineHost.Frame(1f / 60f);
+                Thread.Sleep(16);
+            }
+            return 0;
+        }
+
+        private static string Setting(string env, string fallback) => Environment.GetEnvironmentVariable(env) ?? fallback;
+
+        private static void Handle(string line)
+        {
+            var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return;
+            switch (parts[0])
+            {
+                case "quit": Application.Quit(); break;
+                case "click":
+                    var go = parts.Length > 1 ? GameObject.Find(parts[1]) : null;
+                    var button = go != null ? go.GetComponent<UnityEngine.UI.Button>() : null;
+                    if (button != null) button.Click(); else Console.WriteLine($"[Host] Kein Button '{(parts.Length > 1 ? parts[1] : "")}'");
+                    break;
+                case "key":
+                    if (parts.Length > 1 && Enum.TryParse<Key>(parts[1], true, out var key)) Keyboard.current[key].Tap();
+                    else Console.WriteLine("[Host] Unbekannte Taste");
+                    break;
+                default: Console.WriteLine("[Host] Befehle: click NAME | key TASTE | quit"); break;
+            }
+        }
+    }
+}

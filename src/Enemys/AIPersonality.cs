@@ -1,0 +1,10 @@
+namespace BrasaVia.Enemys
+{
+    /// <summary>
+    /// Grundverhalten einer Gegner-KI.
+    /// </summary>
+    public enum AIPersonality
+    {
+        Aggressive
+    }
+}

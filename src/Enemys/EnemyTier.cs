@@ -1,0 +1,10 @@
+namespace BrasaVia.Enemys
+{
+    /// <summary>
+    /// Feind-Stufe für XP/Loot-Kalkulationen.
+    /// </summary>
+    public enum EnemyTier
+    {
+        Normal
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrasaVia.Enemys
+{
+    /// <summary>
+    /// Flugstil einer Gegner-KI.
+    /// </summary>
+    public enum MovementStyle
+    {
+        Direct
+    }
+}

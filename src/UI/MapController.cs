@@ -1,0 +1,143 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using BrasaVia.Core;
+using BrasaVia.Data;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace BrasaVia.UI
+{
+    /// <summary>
+    /// Galaxie-Karte (M-Taste / Galaxymap-Button im Radar).
+    /// - Lädt beim Öffnen die Sektoren vom Backend und baut pro Sektor einen SectorNode
+    /// - Klick auf einen Knoten → SelectSector(): Knoten hervorheben, Sektor-Name anzeigen
+    /// </summary>
+    public class MapController : MonoBehaviour
+    {
+        public static MapController Instance { get; private set; }
+
+        [Header("UI References")]
+        [Tooltip("Haupt-Panel (wird ein-/ausgeblendet)")]
+        public GameObject mapPanel;
+
+        [Tooltip("Container für die Sektor-Knoten")]
+        public RectTransform nodeContainer;
+
+        [Tooltip("Prefab eines Sektor-Knotens (SectorNode + Button)")]
+        public GameObject sectorNodePrefab;
+
+        [Tooltip("Name des ausgewählten Sektors")]
+        public TMP_Text selectedSectorLabel;
+
+        // ── Runtime State ────────────────────────────────────────────────────
+        private readonly List<SectorNode> _nodes = new List<SectorNode>();
+        private SectorNode _selectedNode;
+
+        [System.Serializable] private class SectorListResponse { public SectorData[] sectors; }
+
+        private static string BaseUrl => PlayerPrefs.GetString("sc_auth_url", "https://auth.backend.example");
+
+        // ── Lifecycle ────────────────────────────────────────────────────────
+
+        void Awake()
+        {
+            if (Instance != null && Instance != this) { Destroy(gameObject); return; }
+            Instance = this;
+
+            // Initial: Karte versteckt
+            if (mapPanel != null) mapPanel.SetActive(false);
+        }
+
+        void OnDestroy()
+        {
+            if (Instance == this) Instance = null;
+        }
+
+        // ── Public API ───────────────────────────────────────────────────────
+
+        public bool IsOpen => mapPanel != null && mapPanel.activeSelf;
+
+        public void Toggle()
+        {
+            if (IsOpen) Close();
+            else Open();
+        }
+
+        public void Open()
+        {
+            if (mapPanel == null) return;
+
+            mapPanel.SetActive(true);
+            // Sektoren bei jedem Öffnen neu laden (Spielerzahlen, Kontrolle ändern sich)
+            _ = LoadSectors();
+            Debug.Log("[MapController] Galaxie-Karte geöffnet.");
+        }
+
+        public void Close()
+        {
+            if (mapPanel != null) mapPanel.SetActive(false);
+            Debug.Log("[MapController] Galaxie-Karte geschlossen.");
+        }
+
+        /// <summary>Wählt einen Sektor: Knoten hervorheben und Namen anzeigen.</summary>
+        public void SelectSector(SectorData sector)
+        {
+            if (_selectedNode != null) _selectedNode.SetHighlighted(false);
+
+            _selectedNode = _nodes.Find(n => n != null && n.SectorData?.id == sector.id);
+            if (_selectedNode != null) _selectedNode.SetHighlighted(true);
+
+            if (selectedSectorLabel != null)
+                selectedSectorLabel.text = sector.displayName;
+
+            Debug.Log($"[MapController] Sektor ausgewählt: {sector.displayName} ({sector.sectorKey})");
+        }
+
+        // ── Sektoren laden ───────────────────────────────────────────────────
+
+        private async Task LoadSectors()
+        {
+            using var req = UnityWebRequest.Get(BaseUrl + "/api/sectors");
+            req.SetRequestHeader("Authorization", "Bearer " + (GameSession.Instance?.Token ?? ""));
+            req.timeout = 10;
+
+            var op = req.SendWebRequest();
+            while (!op.isDone) await Task.Yield();
+
+            if (req.result != UnityWebRequest.Result.Success)
+            {
+                Debug.LogWarning($"[MapController] Sektoren laden fehlgeschlagen: {req.error}");
+                return;
+            }
+
+            var data = JsonUtility.FromJson<SectorListResponse>(req.downloadHandler.text);
+            BuildNodes(data?.sectors ?? System.Array.Empty<SectorData>());
+        }
+
+        private void BuildNodes(SectorData[] sectors)
+        {
+            // Alte Knoten löschen
+            foreach (var node in _nodes)
+                if (node != null) Destroy(node.gameObject);
+            _nodes.Clear();
+            _selectedNode = null;
+
+            if (sectorNodePrefab == null)
+            {
+                Debug.LogError("[MapController] sectorNodePrefab nicht zugewiesen!");
+                return;
+            }
+
+            foreach (var sector in sectors)
+            {
+                var nodeObj = Instantiate(sectorNodePrefab, nodeContainer);
+                var node = nodeObj.GetComponent<SectorNode>();
+                node.Initialize(sector);
+                _nodes.Add(node);
+            }
+
+            Debug.Log($"[MapController] {_nodes.Count} Sektoren auf der Karte.");
+        }
+    }
+}

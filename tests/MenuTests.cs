@@ -1,0 +1,274 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using BrasaVia.Core;
+using BrasaVia.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.SceneTests;
+using State = BrasaVia.Core.GameStateManager.GameState;
+
+namespace Tests
+{
+    /// Hauptmenü (Job 3), Full-Screen-Menü mit SubBar (Job 5), Settings-SubBar (Job 6).
+    public class MenuTests : ServerTestBase
+    {
+        public MenuTests() => SceneLoader.ResetLoadingFlag();
+
+        internal static GameObject Child(string name, GameObject parent, bool active = true)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            go.SetActive(active);
+            return go;
+        }
+        internal static T Child<T>(string name, GameObject parent) where T : Component => Child(name, parent).AddComponent<T>();
+
+        // ── Hauptmenü ────────────────────────────────────────────────────
+        class Main { public MainMenuController mm; public GameObject main, settings; public Button play, settingsBtn;
+                     public TextMeshProUGUI welcome, status, version, feedback; public FullScreenMenuControllerDynamic fs; }
+
+        // Wie in der Szene: Panels, Texte, Buttons; das Settings-Panel hält das Full-Screen-Menü als Kind.
+        static Main MainMenu()
+        {
+            var root = new GameObject("MainMenu");
+            root.SetActive(false);
+            var m = new Main { mm = root.AddComponent<MainMenuController>() };
+            m.main = Child("MainPanel", root); m.settings = Child("SettingsPanel", root);
+            m.fs = Child<FullScreenMenuControllerDynamic>("FSMenu", m.settings);
+            m.play = Child<Button>("Play", m.main); m.settingsBtn = Child<Button>("Settings", m.main);
+            m.welcome = Child<TextMeshProUGUI>("Welcome", m.main); m.status = Child<TextMeshProUGUI>("Status", m.main);
+            m.version = Child<TextMeshProUGUI>("Version", m.main); m.feedback = Child<TextMeshProUGUI>("Feedback", m.main);
+            Set(m.mm, "mainMenuPanel", m.main); Set(m.mm, "settingsPanel", m.settings);
+            Set(m.mm, "playButton", m.play); Set(m.mm, "settingsButton", m.settingsBtn);
+            Set(m.mm, "welcomeText", m.welcome); Set(m.mm, "statusText", m.status);
+            Set(m.mm, "versionLabel", m.version); Set(m.mm, "feedbackLabel", m.feedback);
+            root.SetActive(true);
+            EngineHost.Frame();
+            return m;
+        }
+
+        static (GameSession, GameStateManager, List<State>) Systems(string token)
+        {
+            var go = new GameObject("Systems");
+            var gs = go.AddComponent<GameSession>();
+            gs.Token = token;
+            var gsm = go.AddComponent<GameStateManager>();
+            gsm.TransitionTo(State.WaitingForLogin, "test");
+            var seen = new List<State>();
+            gsm.OnStateChanged += (_, n) => seen.Add(n);
+            return (gs, gsm, seen);
+        }
+
+        [Theory]
+        [InlineData("new-player-token", "TutorialSektor", "tutorial")]
+        [InlineData("veteran-token", "Game", "sector-7")]
+        public void Play_LoadsPlayer_NewPlayerToTutorial_VeteranToLastSector(string token, string scene, string sector)
+        {
+            var (gs, _, seen) = Systems(token);
+            foreach (var n in new[] { "TutorialSektor", "TutorialUI", "Game" }) EngineHost.DefineScene(n, null);
+            var m = MainMenu();
+
+            m.play.Click();
+
+            Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == scene));
+            Assert.Equal(sector, gs.CurrentSectorKey);
+            Assert.Equal(new[] { State.Authenticating, State.Authenticated, State.LoadingSector }, seen);
+        }
+
+        [Fact]
+        public void Play_LoadFails_ShowsMessage_BackToWaitingForLogin_AndPlayCanBeClickedAgain()
+        {
+            var (_, gsm, seen) = Systems("unknown-token");
+            var m = MainMenu();
+
+            m.play.Click();
+            Assert.True(EngineHost.RunUntil(() => gsm.CurrentState == State.WaitingForLogin && seen.Count == 2));
+            Assert.Equal("Verbindungsfehler. Bitte Launcher neu starten.", m.feedback.text);
+            Assert.Equal(Color.red, m.feedback.color);
+
+            m.play.Click();
+            Assert.True(EngineHost.RunUntil(() => seen.Count == 4));
+        }
+
+        [Fact]
+        public void Settings_OpensPanel_ClosingTheFullScreenMenuReturnsToMainMenu()
+        {
+            Systems("");
+            var m = MainMenu();
+            Assert.True(m.main.activeSelf);
+            Assert.False(m.settings.activeSelf);
+
+            m.settingsBtn.Click();
+            Assert.False(m.main.activeSelf);
+            Assert.True(m.settings.activeSelf);
+
+            m.fs.CloseMenu();
+            Assert.True(m.main.activeSelf);
+            Assert.False(m.settings.activeSelf);
+        }
+
+        [Theory]
+        [InlineData("Kira", "stable", "")]
+        [InlineData("", "beta", " <color=#FFB300>[BETA]</color>")]
+        public void Start_ShowsWelcomeOrNotLoggedIn_AndVersionWithChannelTag(string user, string channel, string tag)
+        {
+            var field = typeof(ChannelInfo).GetField("_channel", BindingFlags.NonPublic | BindingFlags.Static);
+            field.SetValue(null, channel);
+            try
+            {
+                var (gs, _, _) = Systems("");
+                gs.Username = user;
+                var m = MainMenu();
+
+                Assert.Equal(user != "", m.welcome.gameObject.activeSelf);
+                Assert.Equal(user == "", m.status.gameObject.activeSelf);
+                Assert.Equal(user != "" ? "Welcome back, Kira!" : "Not logged in", user != "" ? m.welcome.text : m.status.text);
+                Assert.Equal($"v{ChannelInfo.Version}{tag}", m.version.text);
+            }
+            finally { field.SetValue(null, null); }
+        }
+
+        // ── Full-Screen-Menü ─────────────────────────────────────────────
+        class Fs { public FullScreenMenuControllerDynamic fs; public SubMenuManager sub; public MenuButton ship, quests, hangar, logout;
+                   public GameObject hull, modules, questPanel; }
+
+        static MenuButton Btn(GameObject bar, MenuButtonType type, MenuContext ctx)
+        {
+            var go = Child("Btn" + type, bar);
+            go.AddComponent<Button>();
+            var mb = go.AddComponent<MenuButton>();
+            (mb.buttonType, mb.requiredContext) = (type, ctx);
+            return mb;
+        }
+
+        // Hauptleiste: Schiff (dynamische SubBar mit 2 Items), Quests (statisches Panel), Skills (nur angedockt), Logout.
+        static Fs FsMenu(bool docked)
+        {
+            new GameObject("Session").AddComponent<GameSession>().IsDocked = docked;
+            var root = new GameObject("FSMenu");
+            root.SetActive(false);
+            var f = new Fs { fs = root.AddComponent<FullScreenMenuControllerDynamic>() };
+            var bar = Child("MainBar", root);
+            f.sub = Child<SubMenuManager>("SubMenu", root);
+            f.sub.subBarContainer = Child("SubBar", root).transform;
+            f.sub.subButtonPrefab = EngineHost.CreatePrefab("SubButton");
+            f.sub.subButtonPrefab.AddComponent<Button>();
+            Child<TextMeshProUGUI>("Label", f.sub.subButtonPrefab);
+            f.hull = Child("HullPanel", root); f.modules = Child("ModulePanel", root); f.questPanel = Child("QuestPanel", root);
+
+            f.ship = Btn(bar, MenuButtonType.Ship, MenuContext.Always);
+            f.ship.subMenuItems = new[] { new SubMenuItem { label = "Rumpf", panel = f.hull }, new SubMenuItem { label = "Module", panel = f.modules } };
+            f.quests = Btn(bar, MenuButtonType.Quests, MenuContext.SpaceOnly);
+            (f.quests.useDynamicSubmenu, f.quests.submenuPanel) = (false, f.questPanel);
+            f.hangar = Btn(bar, MenuButtonType.Skills, MenuContext.DockedOnly);
+            f.logout = Btn(bar, MenuButtonType.Logout, MenuContext.Always);
+            Set(f.fs, "mainBarContainer", bar.transform);
+            Set(f.fs, "subMenuManager", f.sub);
+            root.SetActive(true);
+            return f;
+        }
+
+        static Button[] SubButtons(Fs f) { EngineHost.Frame(); return f.sub.subBarContainer.GetComponentsInChildren<Button>(true); }
+
+        [Fact]
+        public void MenuButton_OpensItsSubBar_SubItemShowsItsPanel_SecondClickCloses()
+        {
+            var f = FsMenu(false);
+            Assert.False(f.sub.subBarContainer.gameObject.activeSelf);
+
+            f.ship.button.Click();
+            var subs = SubButtons(f);
+            Assert.True(f.sub.subBarContainer.gameObject.activeSelf);
+            Assert.Equal(new[] { "Rumpf", "Module" }, subs.Select(b => b.GetComponentInChildren<TMP_Text>().text));
+
+            subs[1].Click();
+            Assert.True(f.modules.activeSelf);
+            Assert.False(f.hull.activeSelf);
+
+            f.ship.button.Click();
+            Assert.False(f.sub.subBarContainer.gameObject.activeSelf);
+            Assert.False(f.modules.activeSelf);
+            Assert.Empty(SubButtons(f));
+        }
+
+        [Theory]
+        [InlineData(false, true, true, false)]
+        [InlineData(true, true, false, true)]
+        public void Buttons_ShownByDockState(bool docked, bool ship, bool quests, bool hangar)
+        {
+            var f = FsMenu(docked);
+            Assert.Equal(new[] { ship, quests, hangar, true },
+                new[] { f.ship, f.quests, f.hangar, f.logout }.Select(b => b.gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void StaticPanel_TogglesAndClosesSubBar_LogoutOpensNothing_OpenWithSubmenu()
+        {
+            var f = FsMenu(false);
+            f.ship.button.Click();
+            f.quests.button.Click();
+            Assert.True(f.questPanel.activeSelf);
+            Assert.False(f.sub.subBarContainer.gameObject.activeSelf);
+            f.quests.button.Click();
+            Assert.False(f.questPanel.activeSelf);
+
+            f.logout.button.Click();
+            Assert.False(f.sub.subBarContainer.gameObject.activeSelf);
+            Assert.Contains(EngineHost.Logs, l => l.Contains("Logout geklickt"));
+
+            f.fs.CloseMenu();
+            f.fs.OpenWithSubmenu(MenuButtonType.Quests);
+            Assert.True(f.fs.gameObject.activeSelf);
+            Assert.True(f.questPanel.activeSelf);
+        }
+
+        [Fact]
+        public void CloseMenu_HidesAndRaisesOnMenuClosed_ReopenedMenuReactsOncePerClick()
+        {
+            var f = FsMenu(false);
+            int closed = 0;
+            f.fs.OnMenuClosed += () => closed++;
+
+            f.fs.CloseMenu();
+            Assert.False(f.fs.gameObject.activeSelf);
+            Assert.Equal(1, closed);
+
+            f.fs.gameObject.SetActive(true);
+            f.ship.button.Click(); // doppelt registriert würde öffnen und sofort wieder schließen
+            Assert.True(f.sub.subBarContainer.gameObject.activeSelf);
+        }
+
+        // ── Settings-SubBar ──────────────────────────────────────────────
+        [Fact]
+        public void SettingsSubBar_FirstPanelOnEnable_ButtonShowsItsPanelOnly()
+        {
+            var root = new GameObject("SettingsBar");
+            root.SetActive(false);
+            var bar = root.AddComponent<SettingsSubBarController>();
+            bar.entries = Enumerable.Range(0, 3).Select(i => new SettingsSubBarController.SubBarEntry
+            {
+                button = Child<Button>("Tab" + i, root), panel = Child("Panel" + i, root)
+            }).ToArray();
+            foreach (var e in bar.entries) e.button.gameObject.AddComponent<Image>();
+            bool[] Shown() => bar.entries.Select(e => e.panel.activeSelf).ToArray();
+
+            root.SetActive(true);
+            Assert.Equal(new[] { true, false, false }, Shown());
+            Assert.Equal(bar.activeColor, bar.entries[0].button.GetComponent<Image>().color);
+
+            bar.entries[2].button.Click();
+            Assert.Equal(new[] { false, false, true }, Shown());
+            Assert.Equal(bar.inactiveColor, bar.entries[0].button.GetComponent<Image>().color);
+            bar.ShowPanel(7);
+            Assert.Equal(2, bar.ActiveIndex);
+
+            root.SetActive(false);
+            root.SetActive(true);
+            Assert.Equal(new[] { true, false, false }, Shown());
+        }
+    }
+}
