@@ -1,7 +1,7 @@
 // Startet das Spiel auf der Engine-Stand-in: Frame-Schleife in Echtzeit (60 Hz), Argumente des Launchers
 // (-token, -username, -channel) liest das Spiel selbst. Jede Zeile auf der Standardeingabe ist eine Eingabe des
 // Spielers: `click NAME` klickt den Button des Objekts NAME, `key TASTE` drückt eine Taste einen Frame lang,
-// `quit` beendet. Die Debug-Ausgaben des Spiels erscheinen auf der Konsole.
+// `text NAME` zeigt den Text des Objekts NAME, `quit` beendet. Die Debug-Ausgaben des Spiels erscheinen auf der Konsole.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -15,6 +15,8 @@ namespace Example
         public static int Main(string[] args)
         {
             EngineHost.EchoLogs = true;
+            // Was die Player-Einstellungen des Builds setzen: die Version aus BuildInfo.
+            Application.version = BrasaVia.Core.BuildInfo.Version;
             // Die Stand-in-Server laufen auf diesem Rechner (Umgebung überschreibt die Vorgabe).
             PlayerPrefs.SetString("sc_auth_url", Setting("SC_AUTH_URL", "http://127.0.0.1:5080"));
             PlayerPrefs.SetString("sc_master_url", Setting("SC_MASTER_URL", "http://127.0.0.1:5081"));
@@ -51,7 +53,12 @@ namespace Example
                     if (parts.Length > 1 && Enum.TryParse<Key>(parts[1], true, out var key)) Keyboard.current[key].Tap();
                     else Console.WriteLine("[Host] Unbekannte Taste");
                     break;
-                default: Console.WriteLine("[Host] Befehle: click NAME | key TASTE | quit"); break;
+                case "text":
+                    // Statt eines Bildschirms: zeigt den Text des Objekts NAME.
+                    var label = parts.Length > 1 ? GameObject.Find(parts[1])?.GetComponent<TMPro.TMP_Text>() : null;
+                    Console.WriteLine(label != null ? $"[Host] {parts[1]}: {label.text}" : "[Host] Kein Text");
+                    break;
+                default: Console.WriteLine("[Host] Befehle: click NAME | key TASTE | text NAME | quit"); break;
             }
         }
     }

@@ -139,9 +139,8 @@ namespace Tests
         static MenuButton Btn(GameObject bar, MenuButtonType type, MenuContext ctx)
         {
             var go = Child("Btn" + type, bar);
-            go.AddComponent<Button>();
             var mb = go.AddComponent<MenuButton>();
-            (mb.buttonType, mb.requiredContext) = (type, ctx);
+            (mb.buttonType, mb.requiredContext, mb.button) = (type, ctx, go.AddComponent<Button>()); // wie im Inspector zugewiesen
             return mb;
         }
 

@@ -170,4 +170,23 @@ namespace Tests
             Assert.Equal(complete, t.IsComplete);
         }
     }
+
+    /// Job 9: Sektor-Aufbau mit Zone-Verbindung (gegen den Zone-Stand-in).
+    public class SectorLoaderTests : ServerTestBase
+    {
+        [Fact]
+        public void TriggerSectorLoad_StepsToPlaying_AndJoinsTheSectorsZone()
+        {
+            var (gs, gsm, seen) = SceneTests.Boot(State.LoadingSector);
+            gs.CurrentSectorKey = "sector-7";
+            new GameObject("ZoneClient").AddComponent<BrasaVia.Network.ZoneClient>();
+
+            SectorLoader.Instance.TriggerSectorLoad();
+
+            Assert.Equal(new[] { State.SpawningObjects }, seen);
+            Assert.True(EngineHost.RunUntil(() => gsm.CurrentState == State.Playing));
+            Assert.Equal(new[] { State.SpawningObjects, State.InitializingSystems, State.Ready, State.Playing }, seen);
+            Assert.Equal(Srv.ZoneFor("sector-7"), gs.ZoneId);
+        }
+    }
 }

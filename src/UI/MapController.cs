@@ -36,6 +36,10 @@ namespace BrasaVia.UI
 
         [System.Serializable] private class SectorListResponse { public SectorData[] sectors; }
 
+        // JsonUtility liest keine int?-Felder: Fraktionen separat lesen (-1 = fehlt/null)
+        [System.Serializable] private class SectorFactionList { public SectorFaction[] sectors; }
+        [System.Serializable] private class SectorFaction { public int homeFactionId = -1; public int controllingFaction = -1; }
+
         private static string BaseUrl => PlayerPrefs.GetString("sc_auth_url", "https://auth.backend.example");
 
         // ── Lifecycle ────────────────────────────────────────────────────────
@@ -112,7 +116,15 @@ namespace BrasaVia.UI
             }
 
             var data = JsonUtility.FromJson<SectorListResponse>(req.downloadHandler.text);
-            BuildNodes(data?.sectors ?? System.Array.Empty<SectorData>());
+            var factions = JsonUtility.FromJson<SectorFactionList>(req.downloadHandler.text);
+            var sectors = data?.sectors ?? System.Array.Empty<SectorData>();
+            for (int i = 0; i < sectors.Length; i++)
+            {
+                var f = factions.sectors[i];
+                sectors[i].homeFactionId      = f.homeFactionId >= 0 ? f.homeFactionId : (int?)null;
+                sectors[i].controllingFaction = f.controllingFaction >= 0 ? f.controllingFaction : (int?)null;
+            }
+            BuildNodes(sectors);
         }
 
         private void BuildNodes(SectorData[] sectors)

@@ -53,7 +53,8 @@ namespace BrasaVia.UI
             foreach (var item in items)
             {
                 var go = Instantiate(subButtonPrefab, subBarContainer);
-                var txt = go.GetComponentInChildren<TMP_Text>();
+                // SubBar ist beim Befüllen noch ausgeblendet → inaktive Kinder mitsuchen
+                var txt = go.GetComponentInChildren<TMP_Text>(true);
                 if (txt != null) txt.text = item.label;
 
                 // Lokale Kopie für die Closure

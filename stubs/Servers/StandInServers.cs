@@ -68,7 +68,7 @@ namespace StandIn.Servers
             builder.WebHost.UseUrls("http://127.0.0.1:" + port);
             var app = builder.Build();
             map(app);
-            app.StartAsync().GetAwaiter().GetResult();
+            System.Threading.Tasks.Task.Run(() => app.StartAsync()).GetAwaiter().GetResult();
             _apps.Add(app);
             return new Uri(app.Urls.First()).Port;
         }
@@ -79,7 +79,7 @@ namespace StandIn.Servers
             _zone.Dispose();
             foreach (var app in _apps)
             {
-                app.StopAsync(new System.Threading.CancellationTokenSource(1000).Token).GetAwaiter().GetResult();
+                System.Threading.Tasks.Task.Run(() => app.StopAsync(new System.Threading.CancellationTokenSource(1000).Token)).GetAwaiter().GetResult();
                 ((IDisposable)app).Dispose();
             }
         }

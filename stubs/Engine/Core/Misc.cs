@@ -50,7 +50,8 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string dataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Game_Data");
+        /// <summary>Datenordner des Players (neben der ausführbaren Datei); UNITY_DATA_PATH legt ihn woanders hin.</summary>
+        public static string dataPath { get; set; } = Environment.GetEnvironmentVariable("UNITY_DATA_PATH") ?? Path.Combine(AppContext.BaseDirectory, "Game_Data");
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "headless-game");
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static string version { get; set; } = "0.0.0";

@@ -1,0 +1,64 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using BrasaVia.Core;
+using BrasaVia.Dialogue;
+using BrasaVia.Interstellar;
+using BrasaVia.Managers;
+using BrasaVia.Network;
+using BrasaVia.UI;
+using BrasaVia.Utility;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// Jobs 1 und 2: der Start über das Beispiel, wie der Spieler ihn erlebt.
+    public class BootTests : ServerTestBase
+    {
+        [Fact]
+        public void Boot_BringsUpPersistentSystems_AndPlayReachesPlayingAtSavedPosition()
+        {
+            GameBoot.Boot();
+            Assert.Equal(GameStateManager.GameState.WaitingForLogin, GameStateManager.Instance.CurrentState);
+            Assert.NotNull(GameSession.Instance);
+            Assert.NotNull(PersistentUIManager.Instance);
+            Assert.NotNull(StatTracker.Instance);
+            Assert.NotNull(ZoneClient.Instance);
+            Assert.NotNull(MissionManager.Instance);
+            Assert.NotNull(DialogueManager.Instance);
+            Assert.NotNull(InputLock.Instance);
+            Assert.NotNull(IndicatorManager.Instance);
+            Assert.NotNull(SectorLoader.Instance);
+            Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<ChatClient>());
+            Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<ConnectionMonitor>());
+            Assert.NotNull(UnityEngine.Object.FindFirstObjectByType<LoadingScreenController>());
+            Assert.StartsWith("v", GameObject.Find("VersionLabel").GetComponent<TMPro.TMP_Text>().text);
+
+            GameSession.Instance.Token = "veteran-token";
+            GameObject.Find("PlayButton").GetComponent<UnityEngine.UI.Button>().Click();
+            Assert.True(EngineHost.RunUntil(() => GameStateManager.Instance.CurrentState == GameStateManager.GameState.Playing));
+            var ship = GameObject.FindWithTag("Player");
+            Assert.Equal(new Vector3(120.5f, -4f, 880.25f), ship.transform.position);
+            Assert.Equal("zone-2", GameSession.Instance.ZoneId);
+        }
+
+        [Fact]
+        public void Start_ShowsVersionFromFile_AndChannelTag()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "version.txt"), " 1.2.3\n");
+            var psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Example.dll")}\" -channel Beta")
+            { RedirectStandardInput = true, RedirectStandardOutput = true };
+            psi.Environment["UNITY_DATA_PATH"] = Path.Combine(dir, "Game_Data");
+            psi.Environment["SC_AUTH_URL"] = Srv.AuthUrl;
+            using var p = Process.Start(psi);
+            p.StandardInput.WriteLine("text VersionLabel");
+            p.StandardInput.WriteLine("quit");
+            var output = p.StandardOutput.ReadToEnd();
+            Assert.True(p.WaitForExit(30000));
+            Assert.Contains("[Host] VersionLabel: v1.2.3 <color=#FFB300>[BETA]</color>", output);
+        }
+    }
+}
