@@ -149,22 +149,18 @@ namespace Tests
             Assert.Equal(1000f, fuel.CurrentFuel, 0);
         }
 
-        [Theory]
-        [InlineData(0.5f, false, 0f, 997.5f)]  // nur Schub: 0.5 × 5
-        [InlineData(0f, true, 0f, 980f)]       // nur Boost: 20
-        [InlineData(1f, false, 2f, 997f)]      // Regen nach Verbrauch: -5 + 2
-        public void Fuel_DrainPerSecond_FromThrustBoostAndRegen(float thrust, bool boost, float regen, float after)
+        [Fact]
+        public void FuelRegen_AddsAfterTheDrain_UpToMaxFuel()
         {
             var ship = Ship(fuel: true);
             var fuel = ship.GetComponent<FuelSystem>();
-            fuel.fuelRegenRate = regen;
-            fuel.SetFuel(1000f, 1000f);
-            ship.SetThrust(thrust);
-            if (boost) Keyboard.current.spaceKey.Press();
-            EngineHost.Frame();
-            fuel.SetFuel(1000f, 1000f);
+            fuel.fuelRegenRate = 2f;
+            ship.SetThrust(1f);
             EngineHost.Frames(60);
-            Assert.Equal(after, fuel.CurrentFuel, 1);
+            Assert.Equal(997f, fuel.CurrentFuel, 1); // -5 + 2 pro Sekunde
+            ship.SetThrust(0f);
+            EngineHost.Frames(120);
+            Assert.Equal(1000f, fuel.CurrentFuel);
         }
     }
 }

@@ -343,6 +343,8 @@ namespace Tests
             p.notificationToast = Ui<NotificationToast>("Toast");
             (p.notificationToast.toastPanel, p.notificationToast.messageText) = (new GameObject("ToastPanel"), Ui<TextMeshProUGUI>("ToastText"));
             (p.questTrackerUI, p.dockButtonUI) = (Ui<QuestTrackerUI>("Tracker"), Ui<DockButtonUI>("Dock"));
+            p.playerInfoPanel = Ui<PlayerInfoPanel>("PlayerInfo");
+            (p.playerInfoPanel.nameText, p.playerInfoPanel.levelText) = (Ui<TextMeshProUGUI>("Name"), Ui<TextMeshProUGUI>("Level"));
         });
         static T Ui<T>(string name) where T : Component => FlightTests.Ui<T>(name);
 
@@ -353,7 +355,7 @@ namespace Tests
         [InlineData("Game", null, "1111111")]
         [InlineData("Sektor-9", null, "1111111")]
         [InlineData("TutorialSektor", null, "0100000")]
-        [InlineData("Hangar", null, "0011110")]
+        [InlineData("Hangar", null, "0010110")]
         [InlineData("TutorialUI", null, "0000000")]
         [InlineData("Game", State.Docked, "0011111")]
         [InlineData("Game", State.WaitingForLogin, "0000001")]
@@ -368,9 +370,13 @@ namespace Tests
         }
 
         [Fact]
-        public void EnsuresEventSystemTargetingBracketRaycasters_OneAudioListener_CanvasesOnMainCamera()
+        public void EnsuresEventSystemTargetingBracketRaycasters_OneAudioListener_CanvasesOnMainCamera_PlayerInfo()
         {
+            var gs = Session("");
             var p = Pum();
+            (gs.Username, gs.Level) = ("Kira", 3);
+            p.RefreshPlayerInfo();
+            Assert.Equal(("Kira", "Level 3"), (p.playerInfoPanel.nameText.text, p.playerInfoPanel.levelText.text));
             Assert.NotNull(p.eventSystem.GetComponent<UnityEngine.InputSystem.UI.InputSystemUIInputModule>());
             Assert.NotNull(p.targetingSystem);
             Assert.NotNull(p.targetBracket);

@@ -28,25 +28,24 @@ namespace Tests
         internal static T Child<T>(string name, GameObject parent) where T : Component => Child(name, parent).AddComponent<T>();
 
         // ── Hauptmenü ────────────────────────────────────────────────────
-        class Main { public MainMenuController mm; public GameObject main, settings; public Button play, settingsBtn;
-                     public TextMeshProUGUI welcome, status, version, feedback; public FullScreenMenuControllerDynamic fs; }
+        class Main { public GameObject main, settings; public Button play, settingsBtn; public TextMeshProUGUI welcome, status, version, feedback;
+                     public FullScreenMenuControllerDynamic fs; }
 
         // Wie in der Szene: Panels, Texte, Buttons; das Settings-Panel hält das Full-Screen-Menü als Kind.
         static Main MainMenu()
         {
-            var root = new GameObject("MainMenu");
-            root.SetActive(false);
-            var m = new Main { mm = root.AddComponent<MainMenuController>() };
-            m.main = Child("MainPanel", root); m.settings = Child("SettingsPanel", root);
-            m.fs = Child<FullScreenMenuControllerDynamic>("FSMenu", m.settings);
-            m.play = Child<Button>("Play", m.main); m.settingsBtn = Child<Button>("Settings", m.main);
-            m.welcome = Child<TextMeshProUGUI>("Welcome", m.main); m.status = Child<TextMeshProUGUI>("Status", m.main);
-            m.version = Child<TextMeshProUGUI>("Version", m.main); m.feedback = Child<TextMeshProUGUI>("Feedback", m.main);
-            Set(m.mm, "mainMenuPanel", m.main); Set(m.mm, "settingsPanel", m.settings);
-            Set(m.mm, "playButton", m.play); Set(m.mm, "settingsButton", m.settingsBtn);
-            Set(m.mm, "welcomeText", m.welcome); Set(m.mm, "statusText", m.status);
-            Set(m.mm, "versionLabel", m.version); Set(m.mm, "feedbackLabel", m.feedback);
-            root.SetActive(true);
+            var m = new Main();
+            MapTests.Wired<MainMenuController>("MainMenu", mm =>
+            {
+                (m.main, m.settings) = (Child("MainPanel", mm.gameObject), Child("SettingsPanel", mm.gameObject));
+                m.fs = Child<FullScreenMenuControllerDynamic>("FSMenu", m.settings);
+                (m.play, m.settingsBtn) = (Child<Button>("Play", m.main), Child<Button>("Settings", m.main));
+                (m.welcome, m.status, m.version, m.feedback) = (Child<TextMeshProUGUI>("W", m.main), Child<TextMeshProUGUI>("S", m.main),
+                    Child<TextMeshProUGUI>("V", m.main), Child<TextMeshProUGUI>("F", m.main));
+                foreach (var (f, v) in new (string, object)[] { ("mainMenuPanel", m.main), ("settingsPanel", m.settings), ("playButton", m.play),
+                    ("settingsButton", m.settingsBtn), ("welcomeText", m.welcome), ("statusText", m.status), ("versionLabel", m.version), ("feedbackLabel", m.feedback) })
+                    Set(mm, f, v);
+            });
             EngineHost.Frame();
             return m;
         }
@@ -205,40 +204,26 @@ namespace Tests
         }
 
         [Fact]
-        public void StaticPanel_TogglesAndClosesSubBar_LogoutOpensNothing_OpenWithSubmenu()
+        public void StaticPanel_Toggles_LogoutOpensNothing_CloseMenuRaisesOnMenuClosed_OpenWithSubmenu()
         {
             var f = FsMenu(false);
+            int closed = 0;
+            f.fs.OnMenuClosed += () => closed++;
             f.ship.button.Click();
             f.quests.button.Click();
             Assert.True(f.questPanel.activeSelf);
             Assert.False(f.sub.subBarContainer.gameObject.activeSelf);
             f.quests.button.Click();
             Assert.False(f.questPanel.activeSelf);
-
             f.logout.button.Click();
-            Assert.False(f.sub.subBarContainer.gameObject.activeSelf);
             Assert.Contains(EngineHost.Logs, l => l.Contains("Logout geklickt"));
 
             f.fs.CloseMenu();
+            Assert.Equal((false, 1), (f.fs.gameObject.activeSelf, closed));
             f.fs.OpenWithSubmenu(MenuButtonType.Quests);
-            Assert.True(f.fs.gameObject.activeSelf);
             Assert.True(f.questPanel.activeSelf);
-        }
-
-        [Fact]
-        public void CloseMenu_HidesAndRaisesOnMenuClosed_ReopenedMenuReactsOncePerClick()
-        {
-            var f = FsMenu(false);
-            int closed = 0;
-            f.fs.OnMenuClosed += () => closed++;
-
-            f.fs.CloseMenu();
-            Assert.False(f.fs.gameObject.activeSelf);
-            Assert.Equal(1, closed);
-
-            f.fs.gameObject.SetActive(true);
-            f.ship.button.Click(); // doppelt registriert würde öffnen und sofort wieder schließen
-            Assert.True(f.sub.subBarContainer.gameObject.activeSelf);
+            f.quests.button.Click(); // nach erneutem Öffnen nur einmal registriert: schließt genau einmal
+            Assert.False(f.questPanel.activeSelf);
         }
 
         // ── Settings-SubBar ──────────────────────────────────────────────

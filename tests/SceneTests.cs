@@ -174,9 +174,12 @@ namespace Tests
     /// Job 9: Sektor-Aufbau mit Zone-Verbindung (gegen den Zone-Stand-in).
     public class SectorLoaderTests : ServerTestBase
     {
-        [Fact]
-        public void TriggerSectorLoad_StepsToPlaying_AndJoinsTheSectorsZone()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)] // Zone abgeschaltet: Beitritt scheitert, gespielt wird trotzdem
+        public void TriggerSectorLoad_StepsToPlaying_AndJoinsTheSectorsZone(bool zoneUp)
         {
+            if (!zoneUp) Srv.StopZone();
             var (gs, gsm, seen) = SceneTests.Boot(State.LoadingSector);
             gs.CurrentSectorKey = "sector-7";
             new GameObject("ZoneClient").AddComponent<BrasaVia.Network.ZoneClient>();
@@ -186,7 +189,7 @@ namespace Tests
             Assert.Equal(new[] { State.SpawningObjects }, seen);
             Assert.True(EngineHost.RunUntil(() => gsm.CurrentState == State.Playing));
             Assert.Equal(new[] { State.SpawningObjects, State.InitializingSystems, State.Ready, State.Playing }, seen);
-            Assert.Equal(Srv.ZoneFor("sector-7"), gs.ZoneId);
+            Assert.Equal(zoneUp ? Srv.ZoneFor("sector-7") : null, gs.ZoneId);
         }
     }
 }

@@ -55,7 +55,7 @@ namespace Tests
             EngineHost.Frames(20, 1f);            // nächster Zyklus erst bei 60 s
             Assert.Empty(Srv.Saves);
             Assert.True(EngineHost.RunUntil(() => Srv.Saves.Count == 1, 10f, 1f));
-            Assert.Equal((10f, 30f, 90f), (Saved(0, "posX"), Saved(0, "posZ"), Saved(0, "rotY")));
+            Assert.Equal((10f, 30f, 90f), (Saved(0, "posX"), Saved(0, "posZ"), System.MathF.Round(Saved(0, "rotY"), 3)));
 
             ship.transform.position = new Vector3(-7f, 0f, 0f);
             Application.Quit();

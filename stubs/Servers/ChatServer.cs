@@ -32,6 +32,7 @@ namespace StandIn.Servers
 
         readonly Func<string, (int, string)?> _users;
         readonly List<Conn> _conns = new List<Conn>();
+        int _drops;
 
         public ChatServer(Func<string, (int, string)?> users) => _users = users;
 
@@ -42,9 +43,15 @@ namespace StandIn.Servers
             {
                 var user = _users(ctx.Request.Query["token"]);
                 if (!ctx.WebSockets.IsWebSocketRequest || user == null) { ctx.Response.StatusCode = user == null ? 401 : 400; return; }
+                int drops = _drops;
                 using var ws = await ctx.WebSockets.AcceptWebSocketAsync();
                 var c = new Conn { Ws = ws, UserId = user.Value.Item1, Name = user.Value.Item2 };
-                lock (_conns) _conns.Add(c);
+                lock (_conns)
+                {
+                    _conns.Add(c);
+                    // Ein DropAll während des Handshakes trifft auch diese Verbindung.
+                    if (drops != _drops) ws.Abort();
+                }
                 var writer = WriteLoop(c);
                 try { await ReadLoop(c); }
                 catch (Exception) { }
@@ -56,7 +63,11 @@ namespace StandIn.Servers
 
         public void DropAll()
         {
-            lock (_conns) foreach (var c in _conns) c.Ws.Abort();
+            lock (_conns)
+            {
+                _drops++;
+                foreach (var c in _conns) c.Ws.Abort();
+            }
         }
 
         async Task ReadLoop(Conn c)

@@ -47,7 +47,21 @@ namespace StandIn.Servers
 
         /// <summary>Startet alle vier; Port 0 = ein freier Port.</summary>
         public static StandInServers Start(int authPort = 0, int masterPort = 0, int chatPort = 0, int zonePort = 0, string seedFile = null)
-            => new StandInServers(authPort, masterPort, chatPort, zonePort, seedFile);
+        {
+            StandInServers servers = null;
+            WithoutContext(() => servers = new StandInServers(authPort, masterPort, chatPort, zonePort, seedFile));
+            return servers;
+        }
+
+        // Die Server laufen auf dem Thread-Pool, nie im SynchronizationContext des Aufrufers (die Engine
+        // pumpt ihren nur in Frames; ein blockierendes Warten darauf hinge).
+        static void WithoutContext(Action act)
+        {
+            var saved = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            try { act(); }
+            finally { System.Threading.SynchronizationContext.SetSynchronizationContext(saved); }
+        }
 
         /// <summary>Zone (null = alle) nicht mehr bedienen: Master meldet sie offline, neue Joins scheitern;
         /// dropConnections trennt verbundene Clients.</summary>
@@ -73,7 +87,7 @@ namespace StandIn.Servers
             return new Uri(app.Urls.First()).Port;
         }
 
-        public void Dispose()
+        public void Dispose() => WithoutContext(() =>
         {
             _chat.DropAll();
             _zone.Dispose();
@@ -82,7 +96,7 @@ namespace StandIn.Servers
                 System.Threading.Tasks.Task.Run(() => app.StopAsync(new System.Threading.CancellationTokenSource(1000).Token)).GetAwaiter().GetResult();
                 ((IDisposable)app).Dispose();
             }
-        }
+        });
     }
 
     static class Program
