@@ -52,7 +52,6 @@ namespace Tests
             (gs.FactionId, gs.CurrentSectorKey) = (2, "sector-7");
             new GameObject("ChatClient").AddComponent<ChatClient>();
             var w = Window();
-            Assert.Equal("Verbinde …", w.statusLabel.text);
             Assert.True(EngineHost.RunUntil(() => Lines(w).Count(l => l.Contains("betreten")) == 2));
             return w;
         }

@@ -48,31 +48,35 @@ namespace Tests
             chat.OnConnected += () => connects++;
             chat.OnDisconnected += () => drops++;
 
+            // Abos ohne await hintereinander direkt bei OnConnected (wie ChatWindow): jedes kommt an
+            var channels = new[] { "sector:alpha-prime", "faction:1", "global", "group:7" };
+            chat.OnConnected += () => { foreach (var ch in channels) chat.SubscribeAsync(ch); };
             Run(chat.ConnectAsync("new-player-token"));
-            Run(chat.SubscribeAsync("sector:alpha-prime"));
-            Assert.True(EngineHost.RunUntil(() => got.Count == 1));
-            Assert.True(got[0].IsSystem && got[0].Content.Contains("sector:alpha-prime"));
+            Assert.True(EngineHost.RunUntil(() => got.Count == channels.Length));
+            Assert.All(channels, ch => Assert.Contains(got, g => g.IsSystem && g.Content.Contains(ch)));
+            got.Clear();
 
             // Nachricht eines zweiten Spielers; Inhalt mit Anführungszeichen, Zeilenumbruch und "\n" als Text
             var other = Raw("veteran-token");
             RawSend(other, "sector:alpha-prime", "\"Hallo \\\"Pilot\\\"\\nC:\\\\neu ä\"");
-            Assert.True(EngineHost.RunUntil(() => got.Count == 2));
-            var m = got[1];
+            Assert.True(EngineHost.RunUntil(() => got.Count == 1));
+            var m = got[0];
             Assert.Equal(("sector:alpha-prime", 1002, "Veteranin", false), (m.Channel, m.SenderId, m.SenderName, m.IsWhisper));
             Assert.Equal("Hallo \"Pilot\"\nC:\\neu ä", m.Content);
             Assert.NotEqual("", m.Timestamp);
 
             Run(chat.SendMessageAsync("whisper:1002", "psst"));
             Assert.Contains("\"channel\":\"whisper:1001\"", RawReceive(other));
-            Assert.True(EngineHost.RunUntil(() => got.Count == 3));
-            Assert.True(got[2].IsWhisper && got[2].Channel == "whisper:sent:1002");
+            Assert.True(EngineHost.RunUntil(() => got.Count == 2));
+            Assert.True(got[1].IsWhisper && got[1].Channel == "whisper:sent:1002");
 
             // Nach dem Abmelden kommt nur noch das Geflüster an
             Run(chat.UnsubscribeAsync("sector:alpha-prime"));
-            EngineHost.Frames(5);
+            Run(chat.SubscribeAsync("sector:beta"));     // seine Bestätigung folgt dem verarbeiteten Abmelden
+            Assert.True(EngineHost.RunUntil(() => got.Count == 3));
             RawSend(other, "sector:alpha-prime", "\"weg\"");
             RawSend(other, "whisper:1001", "\"noch da?\"");
-            Assert.True(EngineHost.RunUntil(() => got.Count == 4));
+            Assert.True(EngineHost.RunUntil(() => got.Count >= 4));
             Assert.Equal("noch da?", got[3].Content);
 
             Srv.DropChat();

@@ -16,6 +16,7 @@ namespace BrasaVia.Network
         ClientWebSocket _ws;
         CancellationTokenSource _cts;
         readonly ConcurrentQueue<ChatMessageData> _incoming = new ConcurrentQueue<ChatMessageData>();
+        readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
 
         static string ChatUrl => PlayerPrefs.GetString("sc_chat_url", "wss://chat.example/ws");
 
@@ -117,7 +118,11 @@ namespace BrasaVia.Network
                 // cannot break the JSON shape.
                 string json = "{\"action\":" + Esc(action) + ",\"channel\":" + Esc(channel) + ",\"content\":" + Esc(content) + "}";
                 var bytes = Encoding.UTF8.GetBytes(json);
-                await _ws.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, _cts.Token);
+                // One send at a time: the socket allows a single outstanding SendAsync, and callers
+                // fire subscribe and send without awaiting them.
+                await _sendLock.WaitAsync();
+                try { await _ws.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, _cts.Token); }
+                finally { _sendLock.Release(); }
             }
             catch (Exception e) { Debug.LogWarning("[ChatClient] SendRaw fehler: " + e.Message); }
         }

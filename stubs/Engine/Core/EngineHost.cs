@@ -295,18 +295,15 @@ namespace UnityEngine
         /// <summary>Hauptthread-Kontext: Fortsetzungen von await laufen im nächsten Frame auf dem Spielthread.</summary>
         private sealed class MainThreadContext : SynchronizationContext
         {
-            private ConcurrentQueue<(SendOrPostCallback, object)> _queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
+            private readonly ConcurrentQueue<(SendOrPostCallback, object)> _queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
             public override void Post(SendOrPostCallback d, object state) => _queue.Enqueue((d, state));
             public override void Send(SendOrPostCallback d, object state) => d(state);
             public override SynchronizationContext CreateCopy() => this;
-            public void Clear() => _queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
+            public void Clear() => _queue.Clear();
+            /// <summary>Führt aus, was vor diesem Aufruf gepostet wurde; Neues wartet auf den nächsten Frame.</summary>
             public void Pump()
             {
-                var batch = _queue;
-                _queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
-                while (batch.TryDequeue(out var item)) Guard(() => item.Item1(item.Item2), null);
-                // Was während des Wechsels noch in die alte Schlange kam, in die neue übernehmen.
-                while (batch.TryDequeue(out var late)) _queue.Enqueue(late);
+                for (int n = _queue.Count; n > 0 && _queue.TryDequeue(out var item); n--) Guard(() => item.Item1(item.Item2), null);
             }
         }
     }
