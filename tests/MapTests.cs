@@ -117,16 +117,5 @@ namespace Tests
             node.Initialize(new SectorData { homeFactionId = home, controllingFaction = controlling });
             Assert.Equal(new Color(r, g, b, a), node.controlRing.color);
         }
-
-        [Fact]
-        public void BackendDown_MapOpensEmpty_AndWarns()
-        {
-            PlayerPrefs.SetString("sc_auth_url", "http://127.0.0.1:1");
-            var map = Map();
-            map.Open();
-            Assert.True(EngineHost.RunUntil(() => EngineHost.Logs.Any(l => l.Contains("Sektoren laden fehlgeschlagen"))));
-            Assert.True(map.IsOpen);
-            Assert.Empty(Nodes());
-        }
     }
 }

@@ -45,7 +45,6 @@ namespace Tests
             CombatTests.Tap(Keyboard.current.tabKey);
             CombatTests.Tap(Keyboard.current.fKey);
 
-            Assert.True(asteroid.IsScanned);
             Assert.Equal("Scan: <b>Tylonit</b>: 250 Einheiten", result.text);
             Assert.Equal(asteroid.GetScanColor(), result.color);
             Assert.Equal("Scan: Tylonit  ·  250 Einh.", toast.messageText.text);

@@ -5,6 +5,5 @@ namespace BrasaVia.Enemys
     /// </summary>
     public enum AIPersonality
     {
-        Aggressive
     }
 }

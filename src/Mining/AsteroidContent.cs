@@ -14,15 +14,11 @@ namespace BrasaVia.Mining
         [Tooltip("Menge in Einheiten")]
         public float resourceAmount = 100f;
 
-        /// <summary>True, sobald der Asteroid einmal gescannt wurde.</summary>
-        public bool IsScanned { get; private set; }
-
         /// <summary>
-        /// Markiert den Asteroiden als gescannt.
+        /// Meldet den Scan des Asteroiden.
         /// </summary>
         public void Scan()
         {
-            IsScanned = true;
             Debug.Log($"[AsteroidContent] {gameObject.name} gescannt: {resourceType} ({resourceAmount:F0})");
         }
 

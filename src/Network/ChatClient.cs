@@ -202,8 +202,9 @@ namespace BrasaVia.Network
             // Matches the first occurrence of the key anywhere in the text, including inside
             // nested objects; a missing key gives "".
             var m = Regex.Match(json, "\"" + Regex.Escape(key) + "\"\\s*:\\s*\"((?:[^\\\\\"]|\\\\.)*)\"");
-            // Escapes are resolved in one pass, so an escaped backslash followed by n stays a backslash and an n.
-            return m.Success ? Regex.Replace(m.Groups[1].Value, "\\\\(.)", e => e.Groups[1].Value == "n" ? "\n" : e.Groups[1].Value == "r" ? "\r" : e.Groups[1].Value) : "";
+            // Escapes are resolved in one pass, so an escaped backslash followed by n stays a backslash and an n;
+            // other escapes stay as written.
+            return m.Success ? Regex.Replace(m.Groups[1].Value, "\\\\(.)", e => e.Groups[1].Value switch { "n" => "\n", "r" => "\r", "\"" => "\"", "\\" => "\\", _ => e.Value }) : "";
         }
         static int GetJsonInt(string json, string key)
         {

@@ -103,7 +103,7 @@ namespace BrasaVia.Network
             }
         }
 
-        public void Disconnect()
+        void Disconnect()
         {
             _cts?.Cancel();
             _cts?.Dispose();

@@ -49,8 +49,25 @@ namespace StandIn.Servers
         public static StandInServers Start(int authPort = 0, int masterPort = 0, int chatPort = 0, int zonePort = 0, string seedFile = null)
         {
             StandInServers servers = null;
-            WithoutContext(() => servers = new StandInServers(authPort, masterPort, chatPort, zonePort, seedFile));
+            WithoutContext(() => { servers = new StandInServers(authPort, masterPort, chatPort, zonePort, seedFile); WarmUp(servers); });
             return servers;
+        }
+
+        // Der erste Aufruf im Prozess kostet JIT-Zeit (0,2-0,8 s); einmal vorab, damit Spielcode, der in
+        // Frames auf Antworten wartet, sie nicht sieht.
+        static bool _warm;
+        static void WarmUp(StandInServers s)
+        {
+            if (_warm) return;
+            _warm = true;
+            using var http = new System.Net.Http.HttpClient();
+            var req = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, s.AuthUrl + "/api/missions/active");
+            req.Headers.TryAddWithoutValidation("Authorization", "Bearer -");
+            http.SendAsync(req).GetAwaiter().GetResult();
+            http.PostAsync(s.AuthUrl + "/api/feedback", new System.Net.Http.StringContent("")).GetAwaiter().GetResult();
+            http.GetStringAsync(s.MasterUrl + "/status").GetAwaiter().GetResult();
+            using var ws = new System.Net.WebSockets.ClientWebSocket();
+            try { ws.ConnectAsync(new Uri(s.ChatUrl + "?token=-"), default).GetAwaiter().GetResult(); } catch (Exception) { } // 401
         }
 
         // Die Server laufen auf dem Thread-Pool, nie im SynchronizationContext des Aufrufers (die Engine
