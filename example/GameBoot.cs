@@ -60,7 +60,10 @@ namespace Example
             Node("MissionManager").AddComponent<MissionManager>();
             Node("DialogueManager").AddComponent<DialogueManager>();
             Node("InputLock").AddComponent<InputLock>();
-            Node("IndicatorManager").AddComponent<IndicatorManager>();
+            // Fehlende Grafiken: leere Platzhalter-Texturen.
+            var indicators = Node("IndicatorManager").AddComponent<IndicatorManager>();
+            foreach (var icon in new[] { "beaconIcon", "enemyIcon", "itemIcon", "objectiveIcon", "allyIcon", "arrowTexture" })
+                indicators.SetSerialized(icon, new Texture2D(8, 8));
             Node("SectorLoader").AddComponent<SectorLoader>();
 
             var root = Node("PersistentUIManager");
@@ -91,6 +94,12 @@ namespace Example
             pum.statusTickerUI = Node("StatusTicker", gameplay.transform).AddComponent<StatusTickerUI>();
             pum.notificationToast = Node("Toast", notifications.transform).AddComponent<NotificationToast>();
 
+            // Zielring-Prefabs ohne Grafik (Platzhalter).
+            var bracket = Node("TargetBracket", root.transform).AddComponent<TargetBracket>();
+            foreach (var ring in new[] { "neutralRingPrefab", "greenRingPrefab", "redRingPrefab" })
+                bracket.SetSerialized(ring, EngineHost.CreatePrefab(ring));
+            pum.targetBracket = bracket;
+
             var cam = Node("PersistentCamera", root.transform).AddComponent<Camera>();
             cam.depth = -10;
             pum.persistentCamera = cam;
@@ -102,7 +111,8 @@ namespace Example
             var canvas = Canvas("MainMenuCanvas", null).transform;
             var panel = Node("MainMenuPanel", canvas);
             var settings = Node("SettingsPanel", canvas);
-            Node("FullScreenMenu", settings.transform).AddComponent<FullScreenMenuControllerDynamic>();
+            var menu = Node("FullScreenMenu", settings.transform);
+            menu.AddComponent<FullScreenMenuControllerDynamic>().SetSerialized("mainBarContainer", Node("MainBar", menu.transform).transform);
             canvas.gameObject.AddComponent<MainMenuController>()
                 .SetSerialized("mainMenuPanel", panel)
                 .SetSerialized("settingsPanel", settings)
@@ -124,6 +134,7 @@ namespace Example
             if (_shipPrefab != null) return _shipPrefab;
             _shipPrefab = EngineHost.CreatePrefab("PlayerShip");
             _shipPrefab.AddComponent<SphereCollider>().radius = 3f;
+            _shipPrefab.AddComponent<MeshRenderer>();
             _shipPrefab.AddComponent<MouseSteering>();
             _shipPrefab.AddComponent<FuelSystem>();
             _shipPrefab.AddComponent<FreeAimController>();
@@ -162,6 +173,9 @@ namespace Example
             ui.pageIndicator = Text("PageIndicator", intro.transform);
             ui.nextButton = Button("NextButton", intro.transform);
             ui.skipButton = Button("SkipButton", intro.transform);
+            // Im Editor verkabelt: die Buttons rufen die Handler von TutorialUI.
+            ui.nextButton.onClick.AddListener(ui.OnNextClicked);
+            ui.skipButton.onClick.AddListener(ui.OnSkipClicked);
             ui.canvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();
             ui.factionPanel = Node("FactionPanel", canvas.transform);
             Node("TutorialController").AddComponent<TutorialController>();
