@@ -1,4 +1,4 @@
-// Stand-in: UnityEngine.Object, GameObject und Component-Grundlagen für den Headless-Betrieb (kein Unity).
+// Stand-in: UnityEngine.Object (null-Vergleich nach Destroy, Zerstören, Instanziieren mit Umbiegen der Verweise, Suche) für den Headless-Betrieb.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -146,7 +146,7 @@ namespace UnityEngine
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     if (f.IsPublic || f.IsDefined(typeof(SerializeField)) || t.Assembly == typeof(Object).Assembly) yield return f;
                 }
         }
