@@ -56,9 +56,9 @@ namespace Tests
             using var p = Process.Start(psi);
             p.StandardInput.WriteLine("text VersionLabel");
             p.StandardInput.WriteLine("quit");
-            var output = p.StandardOutput.ReadToEnd();
+            var output = p.StandardOutput.ReadToEndAsync();
             Assert.True(p.WaitForExit(30000));
-            Assert.Contains("[Host] VersionLabel: v1.2.3 <color=#FFB300>[BETA]</color>", output);
+            Assert.Contains("[Host] VersionLabel: v1.2.3 <color=#FFB300>[BETA]</color>", output.Result);
         }
     }
 }
