@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static Tests.MenuTests;
+using static Tests.Parts;
 
 namespace Tests
 {

@@ -9,7 +9,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
-using static Tests.SceneTests;
+using static Tests.Parts;
 
 namespace Tests
 {
@@ -41,8 +41,8 @@ namespace Tests
             var ship = Body("PlayerShip", "Player", 6, Vector3.zero);
             ship.AddComponent<MouseSteering>();
             var ws = ship.AddComponent<WeaponSystem>();
-            Set(ws, "primaryWeapon", new WeaponSystem.WeaponSlot { ammo = ammo, muzzles = new[] { ship.transform }, enabled = enabled });
-            Set(ws, "projectileTargetMask", (LayerMask)LayerMask.GetMask("Enemy"));
+            ws.SetSerialized("primaryWeapon", new WeaponSystem.WeaponSlot { ammo = ammo, muzzles = new[] { ship.transform }, enabled = enabled });
+            ws.SetSerialized("projectileTargetMask", (LayerMask)LayerMask.GetMask("Enemy"));
             return ws;
         }
 
@@ -59,14 +59,12 @@ namespace Tests
         {
             var ai = Body("Enemy", "Enemy", 7, pos).AddComponent<EnemyAI>();
             ai.config = ScriptableObject.CreateInstance<AIBehaviorConfig>(); // attackRange 150
-            Set(ai.gameObject.AddComponent<EnemyWeapon>(), "slots", slots);
+            ai.gameObject.AddComponent<EnemyWeapon>().SetSerialized("slots", slots);
             return ai;
         }
 
         static TargetingSystem Targeting() => new GameObject("TargetingSystem").AddComponent<TargetingSystem>();
         static Projectile[] Shots() => Object.FindObjectsByType<Projectile>(FindObjectsSortMode.None);
-        static T Ui<T>(string name) where T : Component => FlightTests.Ui<T>(name);
-        internal static void Tap(ButtonControl key) { key.Tap(); EngineHost.Frames(2); } // losgelassen vor dem nächsten Druck
 
         // ── Job 20 ────────────────────────────────────────────
 

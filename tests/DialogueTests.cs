@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static Tests.MapTests;
+using static Tests.Parts;
 
 namespace Tests
 {
@@ -15,10 +15,10 @@ namespace Tests
     {
         static DialoguePanel Panel() => Wired<DialoguePanel>("DialoguePanel", p =>
         {
-            p.panelRoot = Child<RectTransform>(p.gameObject, "Root").gameObject;
-            (p.speakerNameText, p.bodyText) = (Child<TextMeshProUGUI>(p.panelRoot, "Speaker"), Child<TextMeshProUGUI>(p.panelRoot, "Body"));
-            (p.nextButton, p.skipButton) = (Child<Button>(p.panelRoot, "Next"), Child<Button>(p.panelRoot, "Skip"));
-            (p.nextButtonLabel, p.skipButtonLabel) = (Child<TextMeshProUGUI>(p.panelRoot, "NextLabel"), Child<TextMeshProUGUI>(p.panelRoot, "SkipLabel"));
+            p.panelRoot = Child<RectTransform>("Root", p.gameObject).gameObject;
+            (p.speakerNameText, p.bodyText) = (Child<TextMeshProUGUI>("Speaker", p.panelRoot), Child<TextMeshProUGUI>("Body", p.panelRoot));
+            (p.nextButton, p.skipButton) = (Child<Button>("Next", p.panelRoot), Child<Button>("Skip", p.panelRoot));
+            (p.nextButtonLabel, p.skipButtonLabel) = (Child<TextMeshProUGUI>("NextLabel", p.panelRoot), Child<TextMeshProUGUI>("SkipLabel", p.panelRoot));
         });
 
         static List<DialogueNode> Nodes(params string[] texts)
@@ -34,7 +34,7 @@ namespace Tests
             Session("new-player-token");
             var mm = new GameObject("MissionManager").AddComponent<MissionManager>();
             Run(mm.LoadActiveMissions());                   // ein Objective ist aktiv
-            var pum = Wired<PersistentUIManager>("PersistentUI", p => p.questTrackerUI = Child<QuestTrackerUI>(p.gameObject, "QuestTracker"));
+            var pum = Wired<PersistentUIManager>("PersistentUI", p => p.questTrackerUI = Child<QuestTrackerUI>("QuestTracker", p.gameObject));
             var dm = new GameObject("DialogueManager").AddComponent<DialogueManager>();
             var panel = Panel();
             EngineHost.Frame();

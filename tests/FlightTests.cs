@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
-using static Tests.SceneTests;
+using static Tests.Parts;
 
 namespace Tests
 {
@@ -22,8 +22,6 @@ namespace Tests
             return steering;
         }
 
-        internal static T Ui<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
-
         [Fact]
         public void Throttle_SliderAndButtons_SetThrust_ShowPercentAndColour_AndShipFlies()
         {
@@ -34,8 +32,8 @@ namespace Tests
             var fill = Ui<Image>("Fill");
             var up = Ui<Button>("Up");
             var down = Ui<Button>("Down");
-            Set(ui, "throttleSlider", slider); Set(ui, "throttlePercentText", text); Set(ui, "throttleFillImage", fill);
-            Set(ui, "throttleButtonUp", up); Set(ui, "throttleButtonDown", down);
+            ui.SetSerialized("throttleSlider", slider); ui.SetSerialized("throttlePercentText", text); ui.SetSerialized("throttleFillImage", fill);
+            ui.SetSerialized("throttleButtonUp", up); ui.SetSerialized("throttleButtonDown", down);
             EngineHost.Frame();
 
             up.Click(); up.Click(); up.Click(); down.Click();
@@ -79,7 +77,7 @@ namespace Tests
             var ui = Ui<SteeringIndicatorUI>("SteeringIndicator");
             var crosshair = new GameObject("Crosshair");
             var rect = crosshair.AddComponent<RectTransform>();
-            Set(ui, "steeringCrosshair", crosshair); Set(ui, "crosshairRect", rect);
+            ui.SetSerialized("steeringCrosshair", crosshair); ui.SetSerialized("crosshairRect", rect);
             EngineHost.Frame();
             Assert.False(crosshair.activeSelf);
 
@@ -112,7 +110,7 @@ namespace Tests
             var boost = Ui<BoostIndicatorUI>("Boost");
             var boostFill = Ui<Image>("BoostFill");
             var boostText = Ui<TextMeshProUGUI>("BoostText");
-            Set(boost, "boostFillImage", boostFill); Set(boost, "boostText", boostText);
+            boost.SetSerialized("boostFillImage", boostFill); boost.SetSerialized("boostText", boostText);
             EngineHost.Frame();
             Assert.Equal(("VOLL", "BOOST 100%"), (bar.fuelText.text, boostText.text));
             Assert.Equal(bar.boostIdleColor, bar.boostIcon.color);

@@ -13,8 +13,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
-using static Tests.SceneTests;
-using static Tests.MenuTests;
+using static Tests.Parts;
 using Quest = BrasaVia.Core.GameSession.ActiveQuest;
 using State = BrasaVia.Core.GameStateManager.GameState;
 
@@ -26,9 +25,6 @@ namespace Tests
     {
         public HudTests() => EngineHost.Reset();
 
-        static GameSession Session() => new GameObject("Session").AddComponent<GameSession>();
-        static T Ui<T>(string name) where T : Component => FlightTests.Ui<T>(name);
-        static void Tap(ButtonControl key) => CombatTests.Tap(key);
         static void Near(Vector2 expected, Vector2 actual) => Assert.True(Vector2.Distance(expected, actual) < 0.01f, $"{actual} != {expected}");
         static string Txt(Transform t, string child) => t.Find(child).GetComponent<TMP_Text>().text;
 
@@ -82,8 +78,8 @@ namespace Tests
             var ws = ship.AddComponent<WeaponSystem>();
             var ammo = ScriptableObject.CreateInstance<AmmunitionData>();
             (ammo.startAmount, ammo.maxCapacity) = (40, 50);
-            Set(ws, "primaryWeapon", new WeaponSystem.WeaponSlot { ammo = ammo, enabled = true });
-            Set(ws, "secondaryWeapon", new WeaponSystem.WeaponSlot());
+            ws.SetSerialized("primaryWeapon", new WeaponSystem.WeaponSlot { ammo = ammo, enabled = true });
+            ws.SetSerialized("secondaryWeapon", new WeaponSystem.WeaponSlot());
             var scanner = ship.AddComponent<AsteroidScanner>();
             var bar = Ui<ShipHotbar>("Hotbar");
             (bar.weaponsContainer, bar.modulesContainer) = (Ui<RectTransform>("Weapons"), Ui<RectTransform>("Modules"));
@@ -116,7 +112,7 @@ namespace Tests
             xpGo.SetActive(false);
             var xp = xpGo.AddComponent<XPBarUI>();
             var (xpFill, trainFill, trainPanel) = (Ui<Image>("XF"), Ui<Image>("TF"), new GameObject("TrainPanel"));
-            Set(xp, "xpFill", xpFill); Set(xp, "skillTrainingFill", trainFill); Set(xp, "skillTrainingPanel", trainPanel);
+            xp.SetSerialized("xpFill", xpFill); xp.SetSerialized("skillTrainingFill", trainFill); xp.SetSerialized("skillTrainingPanel", trainPanel);
             xpGo.SetActive(true);
             EngineHost.Frames(10);
 
@@ -166,7 +162,7 @@ namespace Tests
         {
             var im = Ui<IndicatorManager>("IndicatorManager");
             var (icon, arrow) = (new Texture2D(8, 8), new Texture2D(4, 4));
-            Set(im, "beaconIcon", icon); Set(im, "arrowTexture", arrow); Set(im, "enemyIcon", icon);
+            im.SetSerialized("beaconIcon", icon); im.SetSerialized("arrowTexture", arrow); im.SetSerialized("enemyIcon", icon);
             var beacon = new GameObject("Beacon");
             im.AddBeaconIndicator(beacon);
             var (on, off) = (beacon.GetComponent<IndicatorOnScreen>(), beacon.GetComponent<IndicatorOffScreen>());
@@ -207,7 +203,7 @@ namespace Tests
             var target = new GameObject("Wrack");
             target.transform.position = new Vector3(0, 0, z);
             var label = target.AddComponent<WorldspaceLabel>();
-            Set(label, "showName", showName);
+            label.SetSerialized("showName", showName);
             EngineHost.Frame();
             Assert.Equal(text, target.transform.Find("WorldspaceLabel").GetComponent<TextMeshPro>().text);
             label.Hide();
@@ -275,7 +271,7 @@ namespace Tests
             Assert.False(p.detailProgressBar.gameObject.activeSelf);
         }
 
-        static SectorMapController SectorMap() => MapTests.Wired<SectorMapController>("SectorMap", map =>
+        static SectorMapController SectorMap() => Wired<SectorMapController>("SectorMap", map =>
         {
             (map.mapPanel, map.objectInfoPanel, map.mapContainer) = (new GameObject("Panel"), new GameObject("Info"), Ui<RectTransform>("Container"));
             (map.objectNameLabel, map.objectTypeLabel, map.distanceLabel) = (Ui<TextMeshProUGUI>("N"), Ui<TextMeshProUGUI>("T"), Ui<TextMeshProUGUI>("D"));
@@ -336,7 +332,7 @@ namespace Tests
     /// PersistentUIManager (Job 32): Canvases nach Szene und Zustand, Auto-Setup, Toasts, Tutorial-HUD, Quest-Tracker.
     public class PersistentUiTests : ServerTestBase
     {
-        PersistentUIManager Pum() => MapTests.Wired<PersistentUIManager>("PersistentUI", p =>
+        PersistentUIManager Pum() => Wired<PersistentUIManager>("PersistentUI", p =>
         {
             (p.combatCanvas, p.indicatorsCanvas, p.topBarCanvas) = (Ui<Canvas>("Combat"), Ui<Canvas>("Indicators"), Ui<Canvas>("TopBar"));
             (p.gameplayCanvas, p.socialCanvas, p.notificationsCanvas) = (Ui<Canvas>("Gameplay"), Ui<Canvas>("Social"), Ui<Canvas>("Notifications"));
@@ -346,7 +342,6 @@ namespace Tests
             p.playerInfoPanel = Ui<PlayerInfoPanel>("PlayerInfo");
             (p.playerInfoPanel.nameText, p.playerInfoPanel.levelText) = (Ui<TextMeshProUGUI>("Name"), Ui<TextMeshProUGUI>("Level"));
         });
-        static T Ui<T>(string name) where T : Component => FlightTests.Ui<T>(name);
 
         static string Shown(PersistentUIManager p) => string.Concat(new[] { p.combatCanvas, p.indicatorsCanvas, p.topBarCanvas,
             p.gameplayCanvas, p.socialCanvas, p.notificationsCanvas }.Select(c => c.gameObject.activeSelf ? "1" : "0")) + (p.targetingSystem.enabled ? "1" : "0");
@@ -411,7 +406,7 @@ namespace Tests
             Session("new-player-token");
             var missions = new GameObject("MissionManager").AddComponent<MissionManager>();
             var dm = new GameObject("DialogueManager").AddComponent<DialogueManager>();
-            var panel = MapTests.Wired<DialoguePanel>("DialoguePanel", d => d.skipButton = Ui<Button>("Skip"));
+            var panel = Wired<DialoguePanel>("DialoguePanel", d => d.skipButton = Ui<Button>("Skip"));
             var p = Pum();
             EngineHost.Frame();
 

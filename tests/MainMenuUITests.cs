@@ -5,44 +5,27 @@ using System.Text.Json;
 using BrasaVia.Core;
 using BrasaVia.Settings;
 using BrasaVia.UI;
-using StandIn.Servers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UIElements;
 using Xunit;
+using static Tests.Parts;
 using State = BrasaVia.Core.GameStateManager.GameState;
 
 namespace Tests
 {
     /// Hauptmenü aus der UXML (Job 4): Play, Einstellungen, Feedback und Bug Report.
-    public class MainMenuUITests : IClassFixture<MainMenuUITests.Servers>
+    public class MainMenuUITests : ServerTestBase
     {
-        public sealed class Servers : IDisposable
-        {
-            public readonly StandInServers S = StandInServers.Start();
-            public void Dispose() => S.Dispose();
-        }
-
-        private readonly StandInServers _srv;
         private GameObject _menu;
         private VisualElement _root;
 
-        public MainMenuUITests(Servers servers)
-        {
-            EngineHost.Reset();
-            SceneLoader.ResetLoadingFlag();
-            _srv = servers.S;
-            PlayerPrefs.SetString("sc_auth_url", _srv.AuthUrl);
-        }
+        public MainMenuUITests() => SceneLoader.ResetLoadingFlag();
 
         // Boot wie im Spiel: Session und Zustandsmaschine, dann das Menü-Objekt mit seinem UIDocument.
         private (GameSession, GameStateManager) Boot(string token)
         {
-            var sys = new GameObject("Systems");
-            var gs = sys.AddComponent<GameSession>();
-            gs.Token = token;
-            var gsm = sys.AddComponent<GameStateManager>();
-            gsm.TransitionTo(State.WaitingForLogin, "test");
+            var (gs, gsm, _) = Systems(token);
             StartMenu();
             return (gs, gsm);
         }
@@ -163,7 +146,7 @@ namespace Tests
             gs.Username = "Pilotin";
             gs.UserId = 42;
             string panel = bug ? "BugReportPanel" : "FeedbackPanel", status = bug ? "BugReportStatusLabel" : "FeedbackStatusLabel";
-            var received = bug ? _srv.BugReports : _srv.Feedback;
+            var received = bug ? Srv.BugReports : Srv.Feedback;
             int before = received.Count;
 
             Click(open);

@@ -6,45 +6,28 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.Parts;
 
 namespace Tests
 {
     /// Galaxie-Karte: MapController + SectorNode (Job 35).
     public class MapTests : ServerTestBase
     {
-        /// Ein Objekt inaktiv anlegen, verkabeln (wie im Inspector), dann aktivieren: Awake sieht die Felder.
-        internal static T Wired<T>(string name, Action<T> wire) where T : Component
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            var c = go.AddComponent<T>();
-            wire(c);
-            go.SetActive(true);
-            return c;
-        }
-
-        internal static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform);
-            return go.AddComponent<T>();
-        }
-
         static SectorNode NodeParts(GameObject go)
         {
             go.AddComponent<RectTransform>();
             go.AddComponent<Button>();
             var n = go.AddComponent<SectorNode>();
-            (n.background, n.controlRing, n.stationIcon) = (Child<Image>(go, "Bg"), Child<Image>(go, "Ring"), Child<Image>(go, "Station"));
-            (n.nameLabel, n.playerCountLabel) = (Child<TextMeshProUGUI>(go, "Name"), Child<TextMeshProUGUI>(go, "Players"));
+            (n.background, n.controlRing, n.stationIcon) = (Child<Image>("Bg", go), Child<Image>("Ring", go), Child<Image>("Station", go));
+            (n.nameLabel, n.playerCountLabel) = (Child<TextMeshProUGUI>("Name", go), Child<TextMeshProUGUI>("Players", go));
             return n;
         }
 
         static MapController Map() => Wired<MapController>("GalaxyMap", m =>
         {
-            m.mapPanel = Child<RectTransform>(m.gameObject, "Panel").gameObject;
+            m.mapPanel = Child<RectTransform>("Panel", m.gameObject).gameObject;
             m.nodeContainer = (RectTransform)m.mapPanel.transform;
-            m.selectedSectorLabel = Child<TextMeshProUGUI>(m.gameObject, "Selected");
+            m.selectedSectorLabel = Child<TextMeshProUGUI>("Selected", m.gameObject);
             m.sectorNodePrefab = EngineHost.CreatePrefab("SectorNode");
             NodeParts(m.sectorNodePrefab);
         });

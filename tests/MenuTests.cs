@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using BrasaVia.Core;
 using BrasaVia.UI;
 using TMPro;
@@ -8,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using static Tests.SceneTests;
+using static Tests.Parts;
 using State = BrasaVia.Core.GameStateManager.GameState;
 
 namespace Tests
@@ -18,15 +16,6 @@ namespace Tests
     {
         public MenuTests() => SceneLoader.ResetLoadingFlag();
 
-        internal static GameObject Child(string name, GameObject parent, bool active = true)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            go.SetActive(active);
-            return go;
-        }
-        internal static T Child<T>(string name, GameObject parent) where T : Component => Child(name, parent).AddComponent<T>();
-
         // ── Hauptmenü ────────────────────────────────────────────────────
         class Main { public GameObject main, settings; public Button play, settingsBtn; public TextMeshProUGUI welcome, status, version, feedback;
                      public FullScreenMenuControllerDynamic fs; }
@@ -35,7 +24,7 @@ namespace Tests
         static Main MainMenu()
         {
             var m = new Main();
-            MapTests.Wired<MainMenuController>("MainMenu", mm =>
+            Wired<MainMenuController>("MainMenu", mm =>
             {
                 (m.main, m.settings) = (Child("MainPanel", mm.gameObject), Child("SettingsPanel", mm.gameObject));
                 m.fs = Child<FullScreenMenuControllerDynamic>("FSMenu", m.settings);
@@ -44,22 +33,10 @@ namespace Tests
                     Child<TextMeshProUGUI>("V", m.main), Child<TextMeshProUGUI>("F", m.main));
                 foreach (var (f, v) in new (string, object)[] { ("mainMenuPanel", m.main), ("settingsPanel", m.settings), ("playButton", m.play),
                     ("settingsButton", m.settingsBtn), ("welcomeText", m.welcome), ("statusText", m.status), ("versionLabel", m.version), ("feedbackLabel", m.feedback) })
-                    Set(mm, f, v);
+                    mm.SetSerialized(f, v);
             });
             EngineHost.Frame();
             return m;
-        }
-
-        static (GameSession, GameStateManager, List<State>) Systems(string token)
-        {
-            var go = new GameObject("Systems");
-            var gs = go.AddComponent<GameSession>();
-            gs.Token = token;
-            var gsm = go.AddComponent<GameStateManager>();
-            gsm.TransitionTo(State.WaitingForLogin, "test");
-            var seen = new List<State>();
-            gsm.OnStateChanged += (_, n) => seen.Add(n);
-            return (gs, gsm, seen);
         }
 
         [Theory]
@@ -111,24 +88,18 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("Kira", "stable", "")]
-        [InlineData("", "beta", " <color=#FFB300>[BETA]</color>")]
-        public void Start_ShowsWelcomeOrNotLoggedIn_AndVersionWithChannelTag(string user, string channel, string tag)
+        [InlineData("Kira")]
+        [InlineData("")]
+        public void Start_ShowsWelcomeOrNotLoggedIn_AndVersion(string user) // Kanal-Tag: BootTests (Job 2)
         {
-            var field = typeof(ChannelInfo).GetField("_channel", BindingFlags.NonPublic | BindingFlags.Static);
-            field.SetValue(null, channel);
-            try
-            {
-                var (gs, _, _) = Systems("");
-                gs.Username = user;
-                var m = MainMenu();
+            var (gs, _, _) = Systems("");
+            gs.Username = user;
+            var m = MainMenu();
 
-                Assert.Equal(user != "", m.welcome.gameObject.activeSelf);
-                Assert.Equal(user == "", m.status.gameObject.activeSelf);
-                Assert.Equal(user != "" ? "Welcome back, Kira!" : "Not logged in", user != "" ? m.welcome.text : m.status.text);
-                Assert.Equal($"v{ChannelInfo.Version}{tag}", m.version.text);
-            }
-            finally { field.SetValue(null, null); }
+            Assert.Equal(user != "", m.welcome.gameObject.activeSelf);
+            Assert.Equal(user == "", m.status.gameObject.activeSelf);
+            Assert.Equal(user != "" ? "Welcome back, Kira!" : "Not logged in", user != "" ? m.welcome.text : m.status.text);
+            Assert.StartsWith($"v{ChannelInfo.Version}", m.version.text);
         }
 
         // ── Full-Screen-Menü ─────────────────────────────────────────────
@@ -146,7 +117,7 @@ namespace Tests
         // Hauptleiste: Schiff (dynamische SubBar mit 2 Items), Quests (statisches Panel), Skills (nur angedockt), Logout.
         static Fs FsMenu(bool docked)
         {
-            new GameObject("Session").AddComponent<GameSession>().IsDocked = docked;
+            Session().IsDocked = docked;
             var root = new GameObject("FSMenu");
             root.SetActive(false);
             var f = new Fs { fs = root.AddComponent<FullScreenMenuControllerDynamic>() };
@@ -164,8 +135,8 @@ namespace Tests
             (f.quests.useDynamicSubmenu, f.quests.submenuPanel) = (false, f.questPanel);
             f.hangar = Btn(bar, MenuButtonType.Skills, MenuContext.DockedOnly);
             f.logout = Btn(bar, MenuButtonType.Logout, MenuContext.Always);
-            Set(f.fs, "mainBarContainer", bar.transform);
-            Set(f.fs, "subMenuManager", f.sub);
+            f.fs.SetSerialized("mainBarContainer", bar.transform);
+            f.fs.SetSerialized("subMenuManager", f.sub);
             root.SetActive(true);
             return f;
         }

@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static Tests.Parts;
 
 namespace Tests
 {
@@ -18,10 +19,10 @@ namespace Tests
         static (TMP_Text result, NotificationToast toast) Hud()
         {
             var pui = new GameObject("PersistentUI").AddComponent<PersistentUIManager>();
-            var toast = pui.notificationToast = FlightTests.Ui<NotificationToast>("Toast");
-            toast.messageText = FlightTests.Ui<TextMeshProUGUI>("ToastText");
+            var toast = pui.notificationToast = Ui<NotificationToast>("Toast");
+            toast.messageText = Ui<TextMeshProUGUI>("ToastText");
             var scanner = new GameObject("PlayerShip").AddComponent<AsteroidScanner>();
-            scanner.scanResultText = FlightTests.Ui<TextMeshProUGUI>("ScanResult");
+            scanner.scanResultText = Ui<TextMeshProUGUI>("ScanResult");
             return (scanner.scanResultText, toast);
         }
 
@@ -42,8 +43,8 @@ namespace Tests
             var asteroid = Asteroid(50f, ResourceType.Tylonite);
             EngineHost.Frame();
 
-            CombatTests.Tap(Keyboard.current.tabKey);
-            CombatTests.Tap(Keyboard.current.fKey);
+            Tap(Keyboard.current.tabKey);
+            Tap(Keyboard.current.fKey);
 
             Assert.Equal("Scan: <b>Tylonit</b>: 250 Einheiten", result.text);
             Assert.Equal(asteroid.GetScanColor(), result.color);
@@ -65,7 +66,7 @@ namespace Tests
             EngineHost.Frame();
             if (locked) TargetingSystem.Instance.SetTarget(asteroid.transform);
 
-            for (int i = 0; i < presses; i++) CombatTests.Tap(Keyboard.current.fKey);
+            for (int i = 0; i < presses; i++) Tap(Keyboard.current.fKey);
 
             Assert.Equal(expected, result.text);
         }

@@ -3,7 +3,7 @@ using BrasaVia.Core;
 using BrasaVia.Data;
 using UnityEngine;
 using Xunit;
-using static Tests.SceneTests;
+using static Tests.Parts;
 
 namespace Tests
 {
@@ -31,12 +31,11 @@ namespace Tests
         static PlayerSpawner Spawner(ShipDatabase db, GameObject fallback)
         {
             var sp = new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
-            Set(sp, "shipDatabase", db);
-            Set(sp, "playerShipPrefab", fallback);
+            sp.SetSerialized("shipDatabase", db);
+            sp.SetSerialized("playerShipPrefab", fallback);
             return sp;
         }
 
-        static GameSession Session() => new GameObject("Session").AddComponent<GameSession>();
 
         [Fact]
         public void Start_SpawnsSessionShip_AtSavedPosition_WithHealthAndCameraLinks()

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
 using BrasaVia.Core;
 using BrasaVia.Interstellar;
 using BrasaVia.Managers;
@@ -10,6 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Tests.Parts;
 using State = BrasaVia.Core.GameStateManager.GameState;
 
 namespace Tests
@@ -18,22 +17,6 @@ namespace Tests
     public class SceneTests
     {
         public SceneTests() { EngineHost.Reset(); SceneLoader.ResetLoadingFlag(); }
-
-        internal static void Set(object o, string field, object value) =>
-            o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
-
-        // Was die Boot-Szene hält: Session, Zustandsmaschine, Sektor-Lader (DontDestroyOnLoad).
-        internal static (GameSession, GameStateManager, List<State>) Boot(State state)
-        {
-            var go = new GameObject("Systems");
-            var gs = go.AddComponent<GameSession>();
-            var gsm = go.AddComponent<GameStateManager>();
-            go.AddComponent<SectorLoader>();
-            gsm.TransitionTo(state, "test");
-            var seen = new List<State>();
-            gsm.OnStateChanged += (_, n) => seen.Add(n);
-            return (gs, gsm, seen);
-        }
 
         static void Scenes(params string[] names)
         {
@@ -45,7 +28,7 @@ namespace Tests
         [Fact]
         public void Load_SavesPosition_SwapsScenes_LoadsUiScene_AndPlays()
         {
-            var (gs, _, seen) = Boot(State.LoadingSector);
+            var (gs, _, seen) = Systems(null, State.LoadingSector, true);
             gs.CurrentSectorKey = "tutorial";
             new GameObject("StatTracker").AddComponent<StatTracker>();
             Scenes("PersistentUI", "MainMenu", "TutorialSektor", "TutorialUI", "Hangar");
@@ -77,7 +60,7 @@ namespace Tests
         public void LoadSector_PicksScene_AndTriggersSectorOnlyWhileLoadingSector(
             string sector, string registered, string expected, bool loadingSector)
         {
-            var (_, gsm, seen) = Boot(loadingSector ? State.LoadingSector : State.WaitingForLogin);
+            var (_, gsm, seen) = Systems(null, loadingSector ? State.LoadingSector : State.WaitingForLogin, true);
             Scenes("PersistentUI", "AlphaPrime", "Game", "Nebula");
             EngineHost.LoadScene("PersistentUI");
             if (registered != null) SceneLoader.RegisterSectorScene("nebula-9", registered);
@@ -111,7 +94,7 @@ namespace Tests
         [Fact]
         public void LoadingScreen_ShowsEachStep_AndHidesAfterReady()
         {
-            var (gs, gsm, _) = Boot(State.LoadingSector);
+            var (gs, gsm, _) = Systems(null, State.LoadingSector, true);
             gs.CurrentSectorKey = "alpha-prime";
             var go = new GameObject("LoadingScreen");
             go.SetActive(false);
@@ -120,8 +103,8 @@ namespace Tests
             var fill = new GameObject("Fill").AddComponent<Image>();
             var status = new GameObject("Status").AddComponent<TextMeshProUGUI>();
             var sub = new GameObject("Sub").AddComponent<TextMeshProUGUI>();
-            Set(ctrl, "canvasGroup", group); Set(ctrl, "progressFill", fill);
-            Set(ctrl, "statusText", status); Set(ctrl, "subText", sub);
+            ctrl.SetSerialized("canvasGroup", group); ctrl.SetSerialized("progressFill", fill);
+            ctrl.SetSerialized("statusText", status); ctrl.SetSerialized("subText", sub);
             go.SetActive(true); // mitten im Laden aktiviert → zeigt den aktuellen Schritt
 
             EngineHost.Frames(30);
@@ -180,7 +163,7 @@ namespace Tests
         public void TriggerSectorLoad_StepsToPlaying_AndJoinsTheSectorsZone(bool zoneUp)
         {
             if (!zoneUp) Srv.StopZone();
-            var (gs, gsm, seen) = SceneTests.Boot(State.LoadingSector);
+            var (gs, gsm, seen) = Systems(null, State.LoadingSector, true);
             gs.CurrentSectorKey = "sector-7";
             new GameObject("ZoneClient").AddComponent<BrasaVia.Network.ZoneClient>();
 

@@ -2,6 +2,7 @@ using BrasaVia.Core;
 using BrasaVia.Managers;
 using UnityEngine;
 using Xunit;
+using static Tests.Parts;
 
 namespace Tests
 {

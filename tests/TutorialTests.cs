@@ -11,8 +11,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
-using static Tests.MapTests;
-using static Tests.SceneTests;
+using static Tests.Parts;
 using static Tests.FlightTests;
 
 namespace Tests
@@ -25,11 +24,11 @@ namespace Tests
 
         static TutorialUI TutUi() => Wired<TutorialUI>("TutorialUI", u =>
         {
-            u.tutorialCanvas = Child<Canvas>(u.gameObject, "Canvas").gameObject;
-            u.introPanel = Child<RectTransform>(u.tutorialCanvas, "Intro").gameObject;
-            (u.storyText, u.pageIndicator) = (Child<TextMeshProUGUI>(u.introPanel, "Story"), Child<TextMeshProUGUI>(u.introPanel, "Page"));
-            (u.nextButton, u.skipButton) = (Child<Button>(u.introPanel, "Next"), Child<Button>(u.introPanel, "Skip"));
-            u.factionPanel = Child<RectTransform>(u.tutorialCanvas, "FactionSelect").gameObject;
+            u.tutorialCanvas = Child<Canvas>("Canvas", u.gameObject).gameObject;
+            u.introPanel = Child<RectTransform>("Intro", u.tutorialCanvas).gameObject;
+            (u.storyText, u.pageIndicator) = (Child<TextMeshProUGUI>("Story", u.introPanel), Child<TextMeshProUGUI>("Page", u.introPanel));
+            (u.nextButton, u.skipButton) = (Child<Button>("Next", u.introPanel), Child<Button>("Skip", u.introPanel));
+            u.factionPanel = Child<RectTransform>("FactionSelect", u.tutorialCanvas).gameObject;
             u.nextButton.onClick.AddListener(u.OnNextClicked);   // Inspector-Verkabelung
             u.skipButton.onClick.AddListener(u.OnSkipClicked);
         });
@@ -43,11 +42,11 @@ namespace Tests
 
         static TutorialUIHighlighter Highlighter(RectTransform healthBar) => Wired<TutorialUIHighlighter>("Highlighter", h =>
         {
-            Set(h, "dimOverlay", Child<CanvasGroup>(h.gameObject, "Dim"));
-            Set(h, "highlightFrame", Child<RectTransform>(h.gameObject, "Frame"));
-            Set(h, "tooltipPanel", Child<RectTransform>(h.gameObject, "Tooltip").gameObject);
-            Set(h, "tooltipText", Child<TextMeshProUGUI>(h.gameObject, "TooltipText"));
-            Set(h, "registeredElements", new List<TutorialUIHighlighter.UIElementEntry> { new() { key = "health_bar", target = healthBar } });
+            h.SetSerialized("dimOverlay", Child<CanvasGroup>("Dim", h.gameObject));
+            h.SetSerialized("highlightFrame", Child<RectTransform>("Frame", h.gameObject));
+            h.SetSerialized("tooltipPanel", Child<RectTransform>("Tooltip", h.gameObject).gameObject);
+            h.SetSerialized("tooltipText", Child<TextMeshProUGUI>("TooltipText", h.gameObject));
+            h.SetSerialized("registeredElements", new List<TutorialUIHighlighter.UIElementEntry> { new() { key = "health_bar", target = healthBar } });
         });
 
         static (CanvasGroup dim, RectTransform frame, GameObject tip) Parts(TutorialUIHighlighter h) =>
@@ -63,7 +62,7 @@ namespace Tests
         {
             Session("new-player-token");
             Missions();
-            var pum = Wired<PersistentUIManager>("PersistentUI", p => p.combatCanvas = Child<Canvas>(p.gameObject, "Combat"));
+            var pum = Wired<PersistentUIManager>("PersistentUI", p => p.combatCanvas = Child<Canvas>("Combat", p.gameObject));
             pum.combatCanvas.gameObject.SetActive(false);
             var (_, frame, _) = Parts(Highlighter(Rect("HealthBar", Vector3.zero, new Vector2(200, 40))));
             var ui = TutUi();
@@ -114,10 +113,10 @@ namespace Tests
             Missions();
             new GameObject("InputLock").AddComponent<InputLock>();
             var ind = new GameObject("IndicatorManager").AddComponent<IndicatorManager>();
-            foreach (var icon in new[] { "beaconIcon", "enemyIcon", "objectiveIcon" }) Set(ind, icon, new Texture2D(8, 8));
+            foreach (var icon in new[] { "beaconIcon", "enemyIcon", "objectiveIcon" }) ind.SetSerialized(icon, new Texture2D(8, 8));
             var ui = TutUi();
             Ui<TutorialController>("TutorialController");
-            var map = Wired<MapController>("GalaxyMap", m => m.mapPanel = Child<RectTransform>(m.gameObject, "Panel").gameObject);
+            var map = Wired<MapController>("GalaxyMap", m => m.mapPanel = Child<RectTransform>("Panel", m.gameObject).gameObject);
 
             var player = new GameObject("PlayerShip") { tag = "Player" }.AddComponent<MouseSteering>();
             var beacon1 = new GameObject("Beacon1").transform;
@@ -136,8 +135,8 @@ namespace Tests
             var pirate = Enemy("Pirat");
 
             var mission = Ui<TutorialMission>("TutorialMission");
-            Set(mission, "player", player); Set(mission, "beacon1", beacon1); Set(mission, "beacon2", beacon2);
-            Set(mission, "asteroidSpawnerGO", spawner);
+            mission.SetSerialized("player", player); mission.SetSerialized("beacon1", beacon1); mission.SetSerialized("beacon2", beacon2);
+            mission.SetSerialized("asteroidSpawnerGO", spawner);
             EngineHost.Frame();
             Assert.False(spawner.activeSelf);
 

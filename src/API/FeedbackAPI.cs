@@ -1,8 +1,8 @@
 using System;
-using System.Text;
 using System.Threading.Tasks;
+using BrasaVia.Core;
+using BrasaVia.Managers;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace BrasaVia.API
 {
@@ -11,44 +11,22 @@ namespace BrasaVia.API
     /// </summary>
     public static class FeedbackAPI
     {
-        private static string BaseUrl
-        {
-            get
-            {
-                const string defaultUrl = "https://auth.backend.example";
-                // Eine in PlayerPrefs gespeicherte URL ersetzt den Standard (wie im ServerManager).
-                return PlayerPrefs.GetString("sc_auth_url", defaultUrl);
-            }
-        }
-
         /// <summary>Sendet ein Feedback. true, wenn das Backend es angenommen hat.</summary>
         public static Task<bool> SendFeedbackAsync(FeedbackData feedback)
         {
-            return PostJsonAsync(BaseUrl + "/api/feedback", JsonUtility.ToJson(feedback));
+            return PostJsonAsync("/api/feedback", JsonUtility.ToJson(feedback));
         }
 
         /// <summary>Sendet einen Bug Report. true, wenn das Backend ihn angenommen hat.</summary>
         public static Task<bool> SendBugReportAsync(BugReportData bugReport)
         {
-            return PostJsonAsync(BaseUrl + "/api/bugreport", JsonUtility.ToJson(bugReport));
+            return PostJsonAsync("/api/bugreport", JsonUtility.ToJson(bugReport));
         }
 
-        private static async Task<bool> PostJsonAsync(string url, string jsonBody)
+        // POST wie beim Spielstand (ServerManager), mit dem Token der Session.
+        private static Task<bool> PostJsonAsync(string path, string jsonBody)
         {
-            var bytes = Encoding.UTF8.GetBytes(jsonBody);
-            using var req = new UnityWebRequest(url, "POST");
-            req.uploadHandler   = new UploadHandlerRaw(bytes);
-            req.downloadHandler = new DownloadHandlerBuffer();
-            req.SetRequestHeader("Content-Type", "application/json");
-            req.timeout = 10;
-
-            var op = req.SendWebRequest();
-            while (!op.isDone) await Task.Yield();
-
-            if (req.result != UnityWebRequest.Result.Success)
-                Debug.LogWarning($"[FeedbackAPI] POST {url} fehlgeschlagen: {req.error}");
-
-            return req.result == UnityWebRequest.Result.Success;
+            return ServerManager.PostAsync(ServerManager.BaseUrl + path, GameSession.Instance?.Token ?? "", jsonBody);
         }
     }
 

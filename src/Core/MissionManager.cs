@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
+using BrasaVia.Managers;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace BrasaVia.Core
 {
@@ -63,8 +62,6 @@ namespace BrasaVia.Core
 
         private List<MissionData> _activeMissions = new List<MissionData>();
 
-        private static string BaseUrl => PlayerPrefs.GetString("sc_auth_url", "https://auth.backend.example");
-
         // ── Unity-Lifecycle ────────────────────────────────────────────────────
 
         private void Awake()
@@ -101,44 +98,20 @@ namespace BrasaVia.Core
         /// <summary>Lädt die aktiven Missionen vom Backend und löst die Änderungs-Events aus.</summary>
         public async Task LoadActiveMissions()
         {
-            string token = GameSession.Instance?.Token ?? "";
+            string json = await ServerManager.GetAsync("/api/missions/active", "MissionManager");
+            if (json == null) return;
 
-            using var req = UnityWebRequest.Get(BaseUrl + "/api/missions/active");
-            req.SetRequestHeader("Authorization", "Bearer " + token);
-            req.timeout = 10;
-
-            var op = req.SendWebRequest();
-            while (!op.isDone) await Task.Yield();
-
-            if (req.result != UnityWebRequest.Result.Success)
-            {
-                Debug.LogWarning($"[MissionManager] Missionen laden fehlgeschlagen: {req.error}");
-                return;
-            }
-
-            var data = JsonUtility.FromJson<MissionListResponse>(req.downloadHandler.text);
+            var data = JsonUtility.FromJson<MissionListResponse>(json);
             ApplyMissions(data?.missions != null ? new List<MissionData>(data.missions) : new List<MissionData>());
         }
 
         /// <summary>Meldet den Fortschritt eines Objectives ans Backend und lädt danach neu.</summary>
         public async Task UpdateProgress(int missionId, int objectiveId, int progress)
         {
-            string token = GameSession.Instance?.Token ?? "";
             string body = $"{{\"missionId\":{missionId},\"objectiveId\":{objectiveId},\"progress\":{progress}}}";
-
-            using var req = new UnityWebRequest(BaseUrl + "/api/missions/progress", "POST");
-            req.uploadHandler   = new UploadHandlerRaw(Encoding.UTF8.GetBytes(body));
-            req.downloadHandler = new DownloadHandlerBuffer();
-            req.SetRequestHeader("Content-Type",  "application/json");
-            req.SetRequestHeader("Authorization", "Bearer " + token);
-            req.timeout = 10;
-
-            var op = req.SendWebRequest();
-            while (!op.isDone) await Task.Yield();
-
-            if (req.result != UnityWebRequest.Result.Success)
+            if (!await ServerManager.PostAsync(ServerManager.BaseUrl + "/api/missions/progress", GameSession.Instance?.Token ?? "", body))
             {
-                Debug.LogWarning($"[MissionManager] Fortschritt melden fehlgeschlagen: {req.error}");
+                Debug.LogWarning("[MissionManager] Fortschritt melden fehlgeschlagen.");
                 return;
             }
 
@@ -198,5 +171,6 @@ namespace BrasaVia.Core
                 OnObjectiveActivated?.Invoke(currentObjective);
             OnMissionsUpdated?.Invoke();
         }
+
     }
 }

@@ -30,7 +30,6 @@ namespace BrasaVia.Enemys
         public event Action<EnemyAI> OnDied;
 
         private float       _currentHealth;
-        private Health      _health;
         private EnemyWeapon _weapon;
         private Transform   _player;
         private bool        _dead;
@@ -39,15 +38,9 @@ namespace BrasaVia.Enemys
         {
             _currentHealth = maxHealth;
             _weapon = GetComponent<EnemyWeapon>();
-            _health = GetComponent<Health>();
-            if (_health != null)
-                _health.OnHealthChanged += OnHealthChanged;
-        }
-
-        private void OnDestroy()
-        {
-            if (_health != null)
-                _health.OnHealthChanged -= OnHealthChanged;
+            var health = GetComponent<Health>();
+            if (health != null)
+                health.OnHealthChanged += OnHealthChanged;
         }
 
         private void Update()
@@ -69,18 +62,10 @@ namespace BrasaVia.Enemys
         }
 
         /// <summary>
-        /// Schaden (z.B. vom Projectile). Mit Health-Komponente läuft er über Health.
+        /// Schaden (vom Projectile, wenn der Gegner keine Health-Komponente hat).
         /// </summary>
         public void TakeDamage(float amount)
         {
-            if (_dead) return;
-
-            if (_health != null)
-            {
-                _health.TakeDamage(amount);
-                return;
-            }
-
             _currentHealth -= amount;
             if (_currentHealth <= 0f) Die();
         }

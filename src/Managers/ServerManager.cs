@@ -12,7 +12,7 @@ namespace BrasaVia.Managers
     /// </summary>
     public static class ServerManager
     {
-        private static string BaseUrl
+        internal static string BaseUrl
         {
             get
             {
@@ -245,7 +245,25 @@ namespace BrasaVia.Managers
         // Interne Helpers
         // ──────────────────────────────────────────────────────────────────
 
-        private static async Task<bool> PostAsync(string url, string token, string jsonBody)
+        /// <summary>
+        /// GET am Backend mit dem Token der Session (Missionen, Tutorial-Schritte, Sektoren).
+        /// Liefert den Antworttext, bei einem Fehler null (mit Warnung unter dem Namen des Aufrufers).
+        /// </summary>
+        internal static async Task<string> GetAsync(string path, string caller)
+        {
+            using var req = UnityEngine.Networking.UnityWebRequest.Get(BaseUrl + path);
+            req.SetRequestHeader("Authorization", "Bearer " + (GameSession.Instance?.Token ?? ""));
+            req.timeout = 10;
+
+            var op = req.SendWebRequest();
+            while (!op.isDone) await Task.Yield();
+
+            if (req.result == UnityEngine.Networking.UnityWebRequest.Result.Success) return req.downloadHandler.text;
+            UnityEngine.Debug.LogWarning($"[{caller}] GET {path} fehlgeschlagen: {req.error}");
+            return null;
+        }
+
+        internal static async Task<bool> PostAsync(string url, string token, string jsonBody)
         {
             var bytes = Encoding.UTF8.GetBytes(jsonBody);
             using var req = new UnityEngine.Networking.UnityWebRequest(url, "POST");

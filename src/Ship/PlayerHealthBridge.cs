@@ -17,12 +17,6 @@ namespace BrasaVia.Ship
         private void Start()
         {
             _health = GetComponent<Health>();
-            if (_health == null)
-            {
-                Debug.LogWarning("[PlayerHealthBridge] Keine Health-Komponente am Schiff!");
-                return;
-            }
-
             _health.OnHealthChanged += OnHealthChanged;
 
             // Werte aus der Session übernehmen, sonst die Werte des Schiffs in die Session schreiben
@@ -36,17 +30,11 @@ namespace BrasaVia.Ship
         private void Update()
         {
             var session = GameSession.Instance;
-            if (_health == null || session == null || session.MaxHP <= 0f) return;
+            if (session == null || session.MaxHP <= 0f) return;
 
             // Session wurde von außen geändert (Laden, Reparatur) → ins Schiff übernehmen
             if (session.CurrentHP != _health.CurrentHealth || session.MaxHP != _health.MaxHealth)
                 _health.SetHealth(session.CurrentHP, session.MaxHP);
-        }
-
-        private void OnDestroy()
-        {
-            if (_health != null)
-                _health.OnHealthChanged -= OnHealthChanged;
         }
 
         private void OnHealthChanged(float percent)

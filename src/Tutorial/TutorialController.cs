@@ -1,9 +1,9 @@
 using System.Linq;
 using System.Threading.Tasks;
 using BrasaVia.Core;
+using BrasaVia.Managers;
 using BrasaVia.UI;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace BrasaVia.Tutorial
 {
@@ -27,8 +27,6 @@ namespace BrasaVia.Tutorial
         private int _pageIndex;
         private bool _highlightActive;
         private bool _missionStarted;
-
-        private static string BaseUrl => PlayerPrefs.GetString("sc_auth_url", "https://auth.backend.example");
 
         // ── Unity-Lifecycle ────────────────────────────────────────────────────
 
@@ -132,20 +130,10 @@ namespace BrasaVia.Tutorial
 
         private async Task LoadSteps()
         {
-            using var req = UnityWebRequest.Get(BaseUrl + "/api/tutorial/steps");
-            req.SetRequestHeader("Authorization", "Bearer " + (GameSession.Instance?.Token ?? ""));
-            req.timeout = 10;
+            string json = await ServerManager.GetAsync("/api/tutorial/steps", "TutorialController");
+            if (json == null) return;
 
-            var op = req.SendWebRequest();
-            while (!op.isDone) await Task.Yield();
-
-            if (req.result != UnityWebRequest.Result.Success)
-            {
-                Debug.LogWarning($"[TutorialController] Tutorial-Schritte laden fehlgeschlagen: {req.error}");
-                return;
-            }
-
-            var data = JsonUtility.FromJson<TutorialStepList>(req.downloadHandler.text);
+            var data = JsonUtility.FromJson<TutorialStepList>(json);
             if (data?.steps != null) _steps = data.steps.OrderBy(s => s.stepOrder).ToArray();
             Debug.Log($"[TutorialController] {_steps.Length} Tutorial-Schritte geladen.");
         }

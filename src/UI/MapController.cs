@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using BrasaVia.Core;
 using BrasaVia.Data;
+using BrasaVia.Managers;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace BrasaVia.UI
 {
@@ -39,8 +38,6 @@ namespace BrasaVia.UI
         // JsonUtility liest keine int?-Felder: Fraktionen separat lesen (-1 = fehlt/null)
         [System.Serializable] private class SectorFactionList { public SectorFaction[] sectors; }
         [System.Serializable] private class SectorFaction { public int homeFactionId = -1; public int controllingFaction = -1; }
-
-        private static string BaseUrl => PlayerPrefs.GetString("sc_auth_url", "https://auth.backend.example");
 
         // ── Lifecycle ────────────────────────────────────────────────────────
 
@@ -102,21 +99,11 @@ namespace BrasaVia.UI
 
         private async Task LoadSectors()
         {
-            using var req = UnityWebRequest.Get(BaseUrl + "/api/sectors");
-            req.SetRequestHeader("Authorization", "Bearer " + (GameSession.Instance?.Token ?? ""));
-            req.timeout = 10;
+            string json = await ServerManager.GetAsync("/api/sectors", "MapController");
+            if (json == null) return;
 
-            var op = req.SendWebRequest();
-            while (!op.isDone) await Task.Yield();
-
-            if (req.result != UnityWebRequest.Result.Success)
-            {
-                Debug.LogWarning($"[MapController] Sektoren laden fehlgeschlagen: {req.error}");
-                return;
-            }
-
-            var data = JsonUtility.FromJson<SectorListResponse>(req.downloadHandler.text);
-            var factions = JsonUtility.FromJson<SectorFactionList>(req.downloadHandler.text);
+            var data = JsonUtility.FromJson<SectorListResponse>(json);
+            var factions = JsonUtility.FromJson<SectorFactionList>(json);
             var sectors = data?.sectors ?? System.Array.Empty<SectorData>();
             for (int i = 0; i < sectors.Length; i++)
             {

@@ -25,7 +25,6 @@ namespace StandIn.Servers
         public string ChatUrl { get; }
         public string ZoneUrl { get; }
 
-        public IReadOnlyList<string> ZoneIds => _zone.ZoneIds;
         /// <summary>Rohe Bodies aller angenommenen Saves, Feedbacks und Bug Reports, in Reihenfolge.</summary>
         public IReadOnlyList<string> Saves => _backend.Saves;
         public IReadOnlyList<string> Feedback => _backend.Feedback;

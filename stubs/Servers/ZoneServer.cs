@@ -30,7 +30,6 @@ namespace StandIn.Servers
         readonly Timer _tick;
 
         public int Port { get; }
-        public IReadOnlyList<string> ZoneIds => _zones.Select(z => z.Id).ToList();
 
         public ZoneServer(JsonArray zones, int port)
         {

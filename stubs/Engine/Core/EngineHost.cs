@@ -19,16 +19,14 @@ namespace UnityEngine
         internal static readonly Dictionary<string, Action> SceneDefinitions = new Dictionary<string, Action>(StringComparer.Ordinal);
         private static readonly MainThreadContext _context = new MainThreadContext();
 
-        public static readonly string[] Tags = { "Untagged", "Respawn", "Finish", "EditorOnly", "MainCamera", "Player", "GameController", "Enemy", "Asteroid", "Station", "PlayerSpawn" };
-        public static readonly string[] Layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Player", "Enemy", "Asteroid" };
+        internal static readonly string[] Tags = { "Untagged", "Respawn", "Finish", "EditorOnly", "MainCamera", "Player", "GameController", "Enemy", "Asteroid", "Station", "PlayerSpawn" };
+        internal static readonly string[] Layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Player", "Enemy", "Asteroid" };
 
         /// <summary>Alle Debug-Ausgaben dieses Laufs.</summary>
         public static readonly List<string> Logs = new List<string>();
         /// <summary>Schreibt Debug-Ausgaben zusätzlich auf die Konsole.</summary>
         public static bool EchoLogs { get; set; }
-        public static event Action<string> OnLog;
         public static bool QuitRequested { get; internal set; }
-        public static int FrameCount { get; private set; }
 
         static EngineHost() { Reset(); }
 
@@ -47,7 +45,6 @@ namespace UnityEngine
             PlayerPrefs.ResetAll();
             Logs.Clear();
             QuitRequested = false;
-            FrameCount = 0;
         }
 
         /// <summary>Legt fest, was eine Szene enthält: build läuft beim Laden, neue Objekte landen in ihr.</summary>
@@ -81,7 +78,6 @@ namespace UnityEngine
         public static void Frame(float dt = 1f / 60f)
         {
             SynchronizationContext.SetSynchronizationContext(_context);
-            FrameCount++;
             Time.Advance(dt);
             InputSystem.InputState.NewFrame();
             SceneManager.ProcessOperations();
@@ -94,7 +90,6 @@ namespace UnityEngine
             _context.Pump();
             foreach (var mb in behaviours) if (mb._started && mb.isActiveAndEnabled && !mb._destroyed) Call(mb, "LateUpdate");
             ProcessDestroys();
-            InputSystem.InputState.EndFrame();
         }
 
         private static List<MonoBehaviour> LiveBehaviours()
@@ -120,10 +115,9 @@ namespace UnityEngine
             {
                 var inv = mb._invokes[i];
                 if (Time.time < inv.time) continue;
-                if (inv.repeat > 0) mb._invokes[i] = (inv.method, inv.time + inv.repeat, inv.repeat);
-                else { mb._invokes.RemoveAt(i); i--; }
+                mb._invokes.RemoveAt(i); i--;
                 var m = FindMethod(mb.GetType(), inv.method);
-                if (m != null) Guard(() => m.Invoke(mb, null), mb);
+                if (m != null) Guard(() => m.Invoke(mb, null));
                 if (mb._destroyed) return;
             }
         }
@@ -168,14 +162,19 @@ namespace UnityEngine
                 foreach (var mb in list)
                 {
                     mb.StopAllCoroutines();
-                    if (mb._enabledCalled) { mb._enabledCalled = false; Call(mb, "OnDisable"); }
+                    Disable(mb);
                 }
         }
 
-        internal static void EnabledChanged(MonoBehaviour mb, bool was, bool now)
+        internal static void EnabledChanged(MonoBehaviour mb, bool now)
         {
             if (now) Awaken(mb);
-            else if (mb._enabledCalled) { mb._enabledCalled = false; Call(mb, "OnDisable"); }
+            else Disable(mb);
+        }
+
+        private static void Disable(MonoBehaviour mb)
+        {
+            if (mb._enabledCalled) { mb._enabledCalled = false; Call(mb, "OnDisable"); }
         }
 
         internal static void ScheduleDestroy(Object obj, float time)
@@ -208,7 +207,7 @@ namespace UnityEngine
                     if (c is MonoBehaviour mb)
                     {
                         mb.StopAllCoroutines();
-                        if (mb._enabledCalled) { mb._enabledCalled = false; Call(mb, "OnDisable"); }
+                        Disable(mb);
                         if (mb._awoken) Call(mb, "OnDestroy");
                     }
                     c._destroyed = true;
@@ -253,7 +252,7 @@ namespace UnityEngine
         private static void Call(MonoBehaviour mb, string name)
         {
             var m = FindMethod(mb.GetType(), name);
-            if (m != null) Guard(() => m.Invoke(mb, null), mb);
+            if (m != null) Guard(() => m.Invoke(mb, null));
         }
 
         internal static void CallIfPresent(object target, string name)
@@ -270,14 +269,14 @@ namespace UnityEngine
             {
                 var r = m.Invoke(mb, null);
                 if (r is IEnumerator e) mb.StartCoroutine(e);
-            }, mb);
+            });
         }
 
-        internal static void Guard(Action a, Object context)
+        internal static void Guard(Action a)
         {
             try { a(); }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, context); }
-            catch (Exception e) { Debug.LogException(e, context); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         internal static void CheckTag(string tag)
@@ -289,7 +288,6 @@ namespace UnityEngine
         {
             Logs.Add(line);
             if (EchoLogs) Console.WriteLine(line);
-            OnLog?.Invoke(line);
         }
 
         /// <summary>Hauptthread-Kontext: Fortsetzungen von await laufen im nächsten Frame auf dem Spielthread.</summary>
@@ -303,7 +301,7 @@ namespace UnityEngine
             /// <summary>Führt aus, was vor diesem Aufruf gepostet wurde; Neues wartet auf den nächsten Frame.</summary>
             public void Pump()
             {
-                for (int n = _queue.Count; n > 0 && _queue.TryDequeue(out var item); n--) Guard(() => item.Item1(item.Item2), null);
+                for (int n = _queue.Count; n > 0 && _queue.TryDequeue(out var item); n--) Guard(() => item.Item1(item.Item2));
             }
         }
     }
@@ -315,10 +313,9 @@ namespace UnityEngine
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         private object _wait;
         private float _waitUntil;
-        internal readonly IEnumerator Root;
         internal bool Done { get; private set; }
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { _owner = owner; Root = routine; _stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { _owner = owner; _stack.Push(routine); }
 
         internal void Stop() { Done = true; _owner._coroutines.Remove(this); }
 
@@ -329,7 +326,7 @@ namespace UnityEngine
                 case null: return true;
                 case WaitForSeconds _: return Time.time >= _waitUntil;
                 case WaitForSecondsRealtime _: return Time.unscaledTime >= _waitUntil;
-                case CustomYieldInstruction c: return !c.keepWaiting;
+                case WaitUntil u: return u.Predicate();
                 case Coroutine co: return co.Done;
                 case AsyncOperation op: return op.isDone;
                 default: return true;
@@ -344,15 +341,15 @@ namespace UnityEngine
                 var top = _stack.Peek();
                 bool moved;
                 try { moved = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e, _owner); Done = true; return; }
+                catch (Exception e) { Debug.LogException(e); Done = true; return; }
                 if (Done) return;
                 if (!moved) { _stack.Pop(); continue; }
                 var y = top.Current;
                 if (y is IEnumerator nested) { _stack.Push(nested); continue; }
                 _wait = y;
                 if (y is WaitForSeconds w) _waitUntil = Time.time + w.Seconds;
-                else if (y is WaitForSecondsRealtime wr) _waitUntil = Time.unscaledTime + wr.waitTime;
-                else if (y is CustomYieldInstruction c && !c.keepWaiting) { continue; }
+                else if (y is WaitForSecondsRealtime wr) _waitUntil = Time.unscaledTime + wr.Seconds;
+                else if (y is WaitUntil u && u.Predicate()) { continue; }
                 return;
             }
         }
@@ -360,35 +357,10 @@ namespace UnityEngine
 
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float Seconds; public WaitForSeconds(float seconds) { Seconds = seconds; } }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
+    public sealed class WaitForSecondsRealtime : YieldInstruction { internal readonly float Seconds; public WaitForSecondsRealtime(float time) { Seconds = time; } }
+    public sealed class WaitUntil : YieldInstruction
     {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private float _end = -1;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get { if (_end < 0) _end = Time.unscaledTime + waitTime; if (Time.unscaledTime < _end) return true; _end = -1; return false; }
-        }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => !_predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => _predicate();
+        internal readonly Func<bool> Predicate;
+        public WaitUntil(Func<bool> predicate) { Predicate = predicate; }
     }
 }

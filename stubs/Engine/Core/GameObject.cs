@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -17,15 +16,10 @@ namespace UnityEngine
         internal SceneData _scene;
         internal bool IsAsset;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false)
         {
-            SetSceneRecursive(SceneManager.CreationScene);
+            _scene = SceneManager.CreationScene;
             EngineHost.Register(this);
-        }
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var t in components) AddComponent(t);
         }
         internal GameObject(string name, bool raw)
         {
@@ -47,7 +41,6 @@ namespace UnityEngine
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => !_destroyed && !IsAsset && _activeSelf && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy);
         public Scene scene => new Scene(transform.root.gameObject._scene);
-        public bool isStatic { get; set; }
 
         public void SetActive(bool value)
         {
@@ -64,8 +57,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && GetComponent(req) == null) AddComponent(req);
+                if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             if (type == typeof(RectTransform))
             {
                 if (_transform is RectTransform existing) return existing;
@@ -92,7 +84,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => Components.FirstOrDefault(c => !c._destroyed && type.IsInstanceOfType(c));
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => Components.Where(c => !c._destroyed).OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -117,10 +108,6 @@ namespace UnityEngine
             }
             return default;
         }
-        public void SendMessage(string method, object value = null) { }
-
-        internal void SetSceneRecursive(SceneData s) { _scene = s; }
-        internal void MoveToScene(SceneData s) { _scene = s; }
 
         // ─── Statische Suche ────────────────────────────────────────────────
         public static GameObject Find(string name)
@@ -139,23 +126,12 @@ namespace UnityEngine
             return EngineHost.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
         public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             EngineHost.CheckTag(tag);
             return EngineHost.SceneObjects().Where(g => g.activeInHierarchy && g._tag == tag).ToArray();
         }
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
-            if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>(); else go.AddComponent<BoxCollider>();
-            return go;
-        }
     }
-
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public class Component : Object
     {
@@ -163,16 +139,11 @@ namespace UnityEngine
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject?.transform;
         public override string name { get => _gameObject?.name; set { if (_gameObject != null) _gameObject.name = value; } }
-        public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
         public bool CompareTag(string t) => _gameObject.CompareTag(t);
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => _gameObject.GetComponentInParent<T>(includeInactive);
-        public void SendMessage(string method, object value = null) { }
     }
 
     public class Behaviour : Component
@@ -184,10 +155,9 @@ namespace UnityEngine
             set
             {
                 if (_enabled == value) return;
-                bool was = isActiveAndEnabled;
                 _enabled = value;
                 if (this is MonoBehaviour mb && _gameObject != null && _gameObject.activeInHierarchy)
-                    EngineHost.EnabledChanged(mb, was, isActiveAndEnabled);
+                    EngineHost.EnabledChanged(mb, isActiveAndEnabled);
             }
         }
         internal void SetEnabledSilently(bool v) => _enabled = v;
@@ -198,9 +168,7 @@ namespace UnityEngine
     {
         internal bool _awoken, _started, _enabledCalled;
         internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
-        internal readonly List<(string method, float time, float repeat)> _invokes = new List<(string, float, float)>();
-
-        public bool useGUILayout { get; set; }
+        internal readonly List<(string method, float time)> _invokes = new List<(string, float)>();
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -215,45 +183,20 @@ namespace UnityEngine
             co.Step();
             return co;
         }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = EngineHost.FindMethod(GetType(), methodName);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in _coroutines.ToList()) if (c.Root == routine) c.Stop();
-        }
-        public void StopCoroutine(string methodName) { }
         public void StopAllCoroutines() { foreach (var c in _coroutines.ToList()) c.Stop(); }
 
-        public void Invoke(string methodName, float time) => _invokes.Add((methodName, Time.time + time, -1f));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => _invokes.Add((methodName, Time.time + time, repeatRate));
-        public void CancelInvoke() => _invokes.Clear();
-        public void CancelInvoke(string methodName) => _invokes.RemoveAll(i => i.method == methodName);
-        public bool IsInvoking(string methodName) => _invokes.Any(i => i.method == methodName);
-        public bool IsInvoking() => _invokes.Count > 0;
-
-        public static void print(object message) => Debug.Log(message);
+        public void Invoke(string methodName, float time) => _invokes.Add((methodName, Time.time + time));
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type)
+        public static T CreateInstance<T>() where T : ScriptableObject
         {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            so.name = "";
+            var so = (T)Activator.CreateInstance(typeof(T), true);
             EngineHost.CallIfPresent(so, "Awake");
             EngineHost.CallIfPresent(so, "OnEnable");
             return so;
-        }
-        internal Object CloneAsset()
-        {
-            var copy = (ScriptableObject)MemberwiseClone();
-            copy.name = name + "(Clone)";
-            return copy;
         }
     }
 }

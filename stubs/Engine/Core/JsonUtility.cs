@@ -13,20 +13,14 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return null;
+            if (string.IsNullOrEmpty(json)) return default;
             using var doc = JsonDocument.Parse(json);
             if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
-            var obj = Activator.CreateInstance(type, true);
+            var obj = Activator.CreateInstance(typeof(T), true);
             Fill(obj, doc.RootElement);
-            return obj;
-        }
-        public static void FromJsonOverwrite(string json, object target)
-        {
-            using var doc = JsonDocument.Parse(json);
-            Fill(target, doc.RootElement);
+            return (T)obj;
         }
 
         private static IEnumerable<FieldInfo> Fields(Type type)
@@ -50,11 +44,10 @@ namespace UnityEngine
             if (type == typeof(string)) return v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();
             if (type == typeof(bool)) return v.ValueKind == JsonValueKind.True || (v.ValueKind == JsonValueKind.Number && v.GetDouble() != 0);
             if (type.IsEnum) return Enum.ToObject(type, v.ValueKind == JsonValueKind.Number ? v.GetInt64() : 0);
-            if (type.IsPrimitive || type == typeof(decimal))
+            if (type.IsPrimitive)
             {
                 if (v.ValueKind != JsonValueKind.Number) return current;
-                if (type == typeof(float) || type == typeof(double) || type == typeof(decimal))
-                    return Convert.ChangeType(v.GetDouble(), type, CultureInfo.InvariantCulture);
+                if (type == typeof(float)) return (float)v.GetDouble();
                 return Convert.ChangeType(v.TryGetInt64(out var l) ? l : (long)v.GetDouble(), type, CultureInfo.InvariantCulture);
             }
             if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
@@ -73,8 +66,7 @@ namespace UnityEngine
             return obj;
         }
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
             var sb = new StringBuilder();
@@ -91,7 +83,6 @@ namespace UnityEngine
                 case string s: sb.Append(JsonSerializer.Serialize(s)); return;
                 case bool b: sb.Append(b ? "true" : "false"); return;
                 case float f: sb.Append(f.ToString("R", ci)); return;
-                case double d: sb.Append(d.ToString("R", ci)); return;
                 case Enum en: sb.Append(Convert.ToInt64(en, ci).ToString(ci)); return;
                 case IConvertible c when v.GetType().IsPrimitive: sb.Append(c.ToString(ci)); return;
                 case IEnumerable list:

@@ -8,9 +8,8 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
     public enum FindObjectsInactive { Exclude, Include }
-    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
 
     public class UnityException : Exception
     {
@@ -25,8 +24,6 @@ namespace UnityEngine
         private string _name = "";
 
         public virtual string name { get => _name; set => _name = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => _id;
         public override int GetHashCode() => _id;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && _destroyed;
         public override string ToString() => name;
@@ -38,7 +35,6 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => o != null;
 
         // ─── Zerstören ──────────────────────────────────────────────────────
         public static void Destroy(Object obj) => Destroy(obj, 0f);
@@ -47,27 +43,23 @@ namespace UnityEngine
             if (obj == null) return;
             EngineHost.ScheduleDestroy(obj, Time.time + t);
         }
-        public static void DestroyImmediate(Object obj) { if (obj != null) EngineHost.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
             if (go == null) return;
-            go.transform.root.gameObject.MoveToScene(SceneManager.DontDestroyScene);
+            go.transform.root.gameObject._scene = SceneManager.DontDestroyScene;
         }
 
         // ─── Instanziieren ──────────────────────────────────────────────────
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, parent, true, position, rotation);
-        public static Object Instantiate(Object original) => Instantiate(original, null, false, null, null);
 
         private static Object Instantiate(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is ScriptableObject so) return so.CloneAsset();
             var srcGo = original as GameObject ?? (original as Component)?.gameObject;
             if (srcGo == null) throw new ArgumentException("Instantiate: nicht unterstützter Typ " + original.GetType());
             var clone = Cloner.Clone(srcGo, parent, worldStays, pos, rot);
@@ -79,10 +71,6 @@ namespace UnityEngine
         // ─── Suchen ─────────────────────────────────────────────────────────
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).FirstOrDefault();
         public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object => FindObjectsByType<T>(inactive, FindObjectsSortMode.None).FirstOrDefault();
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindFirstObjectByType<T>(includeInactive ? FindObjectsInactive.Include : FindObjectsInactive.Exclude);
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None);
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sort) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sort);
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sort) where T : Object
         {
@@ -107,7 +95,7 @@ namespace UnityEngine
             foreach (var pair in map.ToList())
                 if (pair.Key is Component sc && !(sc is Transform)) CopyFields(sc, (Component)pair.Value, map);
             var scene = parent != null ? parent.root.gameObject._scene : SceneManager.CreationScene;
-            clone.SetSceneRecursive(scene);
+            clone._scene = scene;
             if (parent != null) clone.transform.SetParent(parent, worldStays);
             if (pos.HasValue) clone.transform.position = pos.Value;
             if (rot.HasValue) clone.transform.rotation = rot.Value;

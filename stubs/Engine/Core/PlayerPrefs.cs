@@ -41,9 +41,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) => _values[key] = value ?? "";
         public static void SetInt(string key, int value) => _values[key] = value.ToString(CultureInfo.InvariantCulture);
         public static void SetFloat(string key, float value) => _values[key] = value.ToString("R", CultureInfo.InvariantCulture);
-        public static bool HasKey(string key) => _values.ContainsKey(key);
-        public static void DeleteKey(string key) => _values.Remove(key);
-        public static void DeleteAll() => _values.Clear();
         public static void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_file)));

@@ -11,9 +11,7 @@ namespace UnityEngine
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-        internal void Finish() { progress = 1f; isDone = true; completed?.Invoke(this); }
+        internal void Finish() { progress = 1f; isDone = true; }
     }
 }
 
@@ -23,8 +21,6 @@ namespace UnityEngine.SceneManagement
 
     internal sealed class SceneData
     {
-        private static int _nextHandle = 1;
-        public readonly int Handle = _nextHandle++;
         public string Name;
         public bool Loaded;
     }
@@ -35,20 +31,12 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { Data = data; }
         public string name => Data?.Name;
         public bool isLoaded => Data != null && Data.Loaded;
-        public int handle => Data?.Handle ?? 0;
-        public int buildIndex => Data == null ? -1 : 0;
-        public string path => Data == null ? "" : $"Assets/Scenes/{Data.Name}.unity";
         public bool IsValid() => Data != null && Data.Loaded;
-        public int rootCount => GetRootGameObjects().Length;
-        public GameObject[] GetRootGameObjects()
+        internal GameObject[] GetRootGameObjects()
         {
             var d = Data;
             return EngineHost.SceneObjects().Where(g => g.transform.parent == null && g._scene == d).ToArray();
         }
-        public static bool operator ==(Scene a, Scene b) => a.Data == b.Data;
-        public static bool operator !=(Scene a, Scene b) => a.Data != b.Data;
-        public override bool Equals(object o) => o is Scene s && s.Data == Data;
-        public override int GetHashCode() => Data?.Handle ?? 0;
     }
 
     public static class SceneManager
@@ -60,8 +48,6 @@ namespace UnityEngine.SceneManagement
         internal static SceneData DontDestroyScene;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         /// <summary>Die Szene, in der neue GameObjects landen: die gerade aufgebaute, sonst die aktive.</summary>
         internal static SceneData CreationScene => _building ?? _active;
@@ -71,14 +57,13 @@ namespace UnityEngine.SceneManagement
         internal static void ResetAll()
         {
             _scenes.Clear(); _ops.Clear(); _building = null;
-            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+            sceneLoaded = null;
             DontDestroyScene = new SceneData { Name = "DontDestroyOnLoad", Loaded = true };
             _active = new SceneData { Name = "Boot", Loaded = true };
             _scenes.Add(_active);
         }
 
         public static int sceneCount => _scenes.Count;
-        public static int loadedSceneCount => _scenes.Count;
         public static Scene GetSceneAt(int index) => new Scene(_scenes[index]);
         public static Scene GetActiveScene() => new Scene(_active);
         public static Scene GetSceneByName(string name)
@@ -89,14 +74,11 @@ namespace UnityEngine.SceneManagement
         public static bool SetActiveScene(Scene scene)
         {
             if (!scene.IsValid() || scene.Data == DontDestroyScene) return false;
-            var old = _active;
             _active = scene.Data;
-            if (old != _active) activeSceneChanged?.Invoke(new Scene(old), scene);
             return true;
         }
 
-        public static void LoadScene(string name) => LoadScene(name, LoadSceneMode.Single);
-        public static void LoadScene(string name, LoadSceneMode mode)
+        internal static void LoadScene(string name, LoadSceneMode mode)
         {
             if (!EngineHost.SceneDefinitions.ContainsKey(name)) { NotInBuild(name); return; }
             DoLoad(name, mode);
@@ -111,16 +93,15 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string name) => UnloadSceneAsync(GetSceneByName(name));
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        public static AsyncOperation UnloadSceneAsync(string name)
         {
-            var data = scene.Data;
+            var data = GetSceneByName(name).Data;
             if (data == null || !data.Loaded || !_scenes.Contains(data) || _scenes.Count(s => s.Loaded) <= 1)
             {
-                Debug.LogWarning($"Unloading the last loaded scene {scene.name} is not supported");
+                Debug.LogWarning($"Unloading the last loaded scene {name} is not supported");
                 return null;
             }
-            var op = new AsyncOperation { allowSceneActivation = true };
+            var op = new AsyncOperation();
             _ops.Add((op, () => { Unload(data); op.Finish(); }));
             return op;
         }
@@ -148,7 +129,7 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single || _active == null || !_active.Loaded) _active = data;
             var prev = _building;
             _building = data;
-            try { EngineHost.Guard(EngineHost.SceneDefinitions[name], null); }
+            try { EngineHost.Guard(EngineHost.SceneDefinitions[name]); }
             finally { _building = prev; }
             foreach (var root in new Scene(data).GetRootGameObjects()) EngineHost.Activate(root);
             sceneLoaded?.Invoke(new Scene(data), mode);
@@ -160,7 +141,6 @@ namespace UnityEngine.SceneManagement
             data.Loaded = false;
             _scenes.Remove(data);
             if (_active == data) _active = _scenes.FirstOrDefault();
-            sceneUnloaded?.Invoke(new Scene(data));
         }
     }
 }

@@ -13,14 +13,10 @@ namespace UnityEngine
 
         public static Color red => new(1f, 0f, 0f);
         public static Color green => new(0f, 1f, 0f);
-        public static Color blue => new(0f, 0f, 1f);
         public static Color white => new(1f, 1f, 1f);
-        public static Color black => new(0f, 0f, 0f);
         public static Color yellow => new(1f, 0.92156863f, 0.015686275f);
         public static Color cyan => new(0f, 1f, 1f);
-        public static Color magenta => new(1f, 0f, 1f);
         public static Color gray => new(0.5f, 0.5f, 0.5f);
-        public static Color grey => gray;
         public static Color clear => new(0f, 0f, 0f, 0f);
 
         public static Color Lerp(Color x, Color y, float t)
@@ -28,20 +24,6 @@ namespace UnityEngine
             t = Mathf.Clamp01(t);
             return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
         }
-
-        public static Color operator +(Color x, Color y) => new(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-        public static Color operator -(Color x, Color y) => new(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
-        public static Color operator *(Color x, Color y) => new(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
-        public static Color operator *(Color x, float f) => new(x.r * f, x.g * f, x.b * f, x.a * f);
-        public static Color operator *(float f, Color x) => x * f;
-        public static Color operator /(Color x, float f) => new(x.r / f, x.g / f, x.b / f, x.a / f);
-        // Wie Unity: Farben gelten als gleich, wenn sie als Vektor (r, g, b, a) fast übereinstimmen.
-        public static bool operator ==(Color x, Color y)
-        {
-            Color d = x - y;
-            return d.r * d.r + d.g * d.g + d.b * d.b + d.a * d.a < 1e-10f;
-        }
-        public static bool operator !=(Color x, Color y) => !(x == y);
 
         public bool Equals(Color o) => r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a);
         public override bool Equals(object o) => o is Color c && Equals(c);
@@ -53,7 +35,6 @@ namespace UnityEngine
     {
         /// <summary>"RRGGBB" in Großbuchstaben, je Kanal 0..255.</summary>
         public static string ToHtmlStringRGB(Color c) => $"{Byte(c.r):X2}{Byte(c.g):X2}{Byte(c.b):X2}";
-        public static string ToHtmlStringRGBA(Color c) => ToHtmlStringRGB(c) + $"{Byte(c.a):X2}";
         private static int Byte(float v) => Mathf.RoundToInt(Mathf.Clamp01(v) * 255f);
     }
 }

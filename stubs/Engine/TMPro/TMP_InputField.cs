@@ -9,8 +9,7 @@ namespace TMPro
     {
         public string text { get; set; } = "";
         [field: NonSerialized] public UnityEvent<string> onSubmit { get; set; } = new UnityEvent<string>();
-        public bool isFocused { get; private set; }
-        public void ActivateInputField() => isFocused = true;
+        public void ActivateInputField() { }
         /// <summary>Host-Aktion: der Spieler drückt Enter im Feld.</summary>
         public void Submit() { if (Usable) onSubmit.Invoke(text); }
     }

@@ -5,10 +5,10 @@ using UnityEngine.UI;
 namespace TMPro
 {
     [Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
-    public enum TextAlignmentOptions { TopLeft = 257, Top = 258, Left = 513, Center = 514 }
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Truncate = 3 }
-    public enum TextWrappingModes { NoWrap = 0, Normal = 1 }
+    public enum FontStyles { Normal = 0, Bold = 1 }
+    public enum TextAlignmentOptions { TopLeft = 257, Center = 514 }
+    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1 }
+    public enum TextWrappingModes { Normal = 1 }
 
     public abstract class TMP_Text : Graphic
     {

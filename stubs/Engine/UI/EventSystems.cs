@@ -15,7 +15,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData { }
 
-    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick }
+    public enum EventTriggerType { PointerDown, PointerUp }
 
     public class EventTrigger : MonoBehaviour
     {
@@ -25,17 +25,17 @@ namespace UnityEngine.EventSystems
         [Serializable]
         public class Entry
         {
-            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public EventTriggerType eventID;
             public TriggerEvent callback = new TriggerEvent();
         }
 
         public List<Entry> triggers { get; set; } = new List<Entry>();
 
         /// <summary>Host-Aktion: ein Zeiger-Ereignis des Spielers (z.B. PointerDown), ruft die passenden Einträge auf.</summary>
-        public void Execute(EventTriggerType id, BaseEventData eventData = null)
+        public void Execute(EventTriggerType id)
         {
             foreach (var e in triggers.ToArray())
-                if (e.eventID == id) e.callback.Invoke(eventData);
+                if (e.eventID == id) e.callback.Invoke(null);
         }
     }
 }

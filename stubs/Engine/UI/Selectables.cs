@@ -8,19 +8,13 @@ namespace UnityEngine.UI
     [Serializable]
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f),
-            selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1f, fadeDuration = 0.1f
-        };
+        public Color normalColor, highlightedColor, pressedColor;
     }
 
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+        public ColorBlock colors { get; set; }
         public Graphic targetGraphic { get; set; }
         /// <summary>Ob ein Spieler das Element gerade bedienen kann (aktiv, eingeschaltet, interactable).</summary>
         protected bool Usable => interactable && isActiveAndEnabled;
@@ -56,12 +50,10 @@ namespace UnityEngine.UI
         private bool _isOn;
         [field: NonSerialized] public UnityEvent<bool> onValueChanged { get; set; } = new UnityEvent<bool>();
         public bool isOn { get => _isOn; set { if (_isOn == value) return; _isOn = value; onValueChanged.Invoke(value); } }
-        public void SetIsOnWithoutNotify(bool value) => _isOn = value;
     }
 
     public class ScrollRect : UIBehaviour
     {
-        public RectTransform content { get; set; }
         public float verticalNormalizedPosition { get; set; } = 1f;
     }
 }

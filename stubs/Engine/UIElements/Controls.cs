@@ -26,7 +26,6 @@ namespace UnityEngine.UIElements
     public abstract class BaseField<TValueType> : VisualElement
     {
         private TValueType _value;
-        public string label { get; set; }
         public virtual TValueType value
         {
             get => _value;
@@ -34,9 +33,8 @@ namespace UnityEngine.UIElements
             {
                 var v = Coerce(value);
                 if (EqualityComparer<TValueType>.Default.Equals(_value, v)) return;
-                var old = _value;
                 _value = v;
-                SendEvent(new ChangeEvent<TValueType> { previousValue = old, newValue = v });
+                SendEvent(new ChangeEvent<TValueType> { newValue = v });
             }
         }
         public void SetValueWithoutNotify(TValueType newValue) => _value = Coerce(newValue);

@@ -19,7 +19,7 @@ namespace UnityEngine.UIElements
         }
 
         /// <summary>Baut einen neuen Baum aus der UXML: ein Wurzelelement mit den Elementen der Datei.</summary>
-        public VisualElement CloneTree()
+        internal VisualElement CloneTree()
         {
             var root = new VisualElement();
             AddChildren(root, _uxml);
@@ -46,16 +46,16 @@ namespace UnityEngine.UIElements
             {
                 case "Label": e = new Label { text = A("text") ?? "" }; break;
                 case "Button": e = new Button { text = A("text") ?? "" }; break;
-                case "Toggle": var t = new Toggle { label = A("label") }; t.SetValueWithoutNotify(A("value") == "true"); e = t; break;
-                case "TextField": var tf = new TextField { label = A("label") }; tf.SetValueWithoutNotify(A("value") ?? ""); e = tf; break;
+                case "Toggle": var t = new Toggle(); t.SetValueWithoutNotify(A("value") == "true"); e = t; break;
+                case "TextField": var tf = new TextField(); tf.SetValueWithoutNotify(A("value") ?? ""); e = tf; break;
                 case "Slider":
-                    var s = new Slider { label = A("label"), lowValue = F("low-value", 0f), highValue = F("high-value", 10f) };
+                    var s = new Slider { lowValue = F("low-value", 0f), highValue = F("high-value", 10f) };
                     s.SetValueWithoutNotify(F("value", s.lowValue)); e = s; break;
                 case "SliderInt":
-                    var si = new SliderInt { label = A("label"), lowValue = (int)F("low-value", 0f), highValue = (int)F("high-value", 10f) };
+                    var si = new SliderInt { lowValue = (int)F("low-value", 0f), highValue = (int)F("high-value", 10f) };
                     si.SetValueWithoutNotify((int)F("value", si.lowValue)); e = si; break;
                 case "DropdownField":
-                    var d = new DropdownField { label = A("label") };
+                    var d = new DropdownField();
                     if (A("choices") != null) d.choices = A("choices").Split(',').Select(p => p.Trim()).ToList();
                     if (A("index") != null) d.SetValueWithoutNotify(d.choices.ElementAtOrDefault(int.Parse(A("index"), CultureInfo.InvariantCulture)));
                     else d.SetValueWithoutNotify(A("value"));

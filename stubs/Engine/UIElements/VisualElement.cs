@@ -22,7 +22,6 @@ namespace UnityEngine.UIElements
     public class ClickEvent : EventBase { }
     public class ChangeEvent<T> : EventBase
     {
-        public T previousValue { get; set; }
         public T newValue { get; set; }
     }
     public delegate void EventCallback<in TEventType>(TEventType evt);
@@ -76,7 +75,7 @@ namespace UnityEngine.UIElements
             => _callbacks.RemoveAll(c => Equals(c.callback, callback));
 
         /// <summary>Schickt ein Ereignis an die für seinen Typ angemeldeten Callbacks dieses Elements.</summary>
-        public void SendEvent(EventBase e)
+        internal void SendEvent(EventBase e)
         {
             foreach (var c in _callbacks.ToArray()) c.invoke(e);
         }
