@@ -17,8 +17,9 @@ namespace Tests
 
             Assert.True(Run(ServerManager.LoadAsync()));
             Assert.Equal((1002, "sector-7", 120.5f, 90f, "Nachtfalke", 820f), (gs.UserId, gs.SpawnSectorId, gs.SpawnX, gs.LastRotationY, gs.CurrentShipName, gs.CurrentHP));
+            Assert.Equal(new Vector3(120.5f, -4f, 880.25f), gs.LastPosition);                // was ein Save vor dem Spawn sendet
             Assert.Equal(new[] { 0, 1 }, gs.EquippedWeapons.ConvertAll(w => w.SlotIndex));   // Liste ersetzt
-            Assert.Equal((40, "Patrouille Sektor 7", 2), (gs.ShipCargo[1], gs.CurrentQuests[0].Title, gs.Skills.Count));
+            Assert.Equal((40, "Patrouille Sektor 7", 1, 2), (gs.ShipCargo[1], gs.CurrentQuests[0].Title, gs.CurrentQuests[0].CurrentProgress, gs.Skills.Count));
             Assert.Equal(("Waffenkunde", 3), (gs.CurrentSkillTraining.SkillName, gs.CurrentSkillTraining.TargetLevel));
 
             // Anführungszeichen und Backslash im Sektor überstehen EscapeJson
@@ -48,7 +49,21 @@ namespace Tests
             // kein lastSectorId → "alpha-prime"; experienceToNext 0 → 1000; kein Training mehr
             Assert.Equal((false, "alpha-prime", 1000L), (gs.TutorialDone, gs.SpawnSectorId, gs.ExperienceToNextLevel));
             Assert.Null(gs.CurrentSkillTraining);
-            Assert.Empty(gs.CurrentQuests);
+        }
+
+        [Fact]
+        public void Load_QuestsAndTutorialDone_FollowTheMissions()
+        {
+            var gs = Session("new-player-token");
+            var mm = new GameObject("MissionManager").AddComponent<MissionManager>();
+            Assert.True(Run(ServerManager.LoadAsync()));
+            var q = Assert.Single(gs.CurrentQuests);
+            Assert.Equal((1, "Grundausbildung", "Fliege zum Navigationsbeacon.", 0, 3), (q.MissionId, q.Title, q.Description, q.CurrentProgress, q.RequiredProgress));
+
+            foreach (var (mission, objective, progress) in new[] { (1, 11, 1), (1, 12, 3), (1, 13, 5), (2, 21, 1) })
+                Run(mm.UpdateProgress(mission, objective, progress));
+            Assert.True(Run(ServerManager.LoadAsync()));
+            Assert.True(gs.TutorialDone);
         }
 
         [Theory]

@@ -180,7 +180,7 @@ namespace Tests
             player.transform.position = beacon2.position;
             Assert.True(EngineHost.RunUntil(() => ui.factionPanel.activeSelf));
             Assert.True(InputLock.Instance.IsLocked);
-            Assert.Empty(MissionManager.Instance.GetActiveMissions());
+            Assert.DoesNotContain(MissionManager.Instance.GetActiveMissions(), m => m.mission_type == "tutorial");
 
             mission.OnFactionSelected();
             Assert.False(ui.factionPanel.activeSelf);

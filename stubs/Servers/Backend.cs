@@ -39,6 +39,7 @@ namespace StandIn.Servers
                     if (skill.Remove("trainingSecondsLeft", out var left))
                         skill["trainingFinishesAt"] = DateTime.UtcNow.AddSeconds(left.GetValue<double>()).ToString("o");
                 foreach (var id in node["completedMissions"]?.AsArray() ?? new JsonArray()) p.Done.Add(id.GetValue<int>());
+                foreach (var pr in node["missionProgress"]?.AsArray() ?? new JsonArray()) p.Progress[((int)pr["missionId"], (int)pr["objectiveId"])] = (int)pr["progress"];
                 _players[token] = p;
             }
             _missions = seed["missions"].AsArray();
@@ -56,7 +57,7 @@ namespace StandIn.Servers
 
         public void Map(WebApplication app)
         {
-            app.MapGet("/api/player/load", (HttpContext c) => WithPlayer(c, p => p.Load.ToJsonString(Out)));
+            app.MapGet("/api/player/load", (HttpContext c) => WithPlayer(c, p => LoadOf(p).ToJsonString(Out)));
             app.MapPost("/api/player/save", async (HttpContext c) =>
             {
                 string body = await Body(c);
@@ -136,6 +137,25 @@ namespace StandIn.Servers
                     ["mineralName"] = (string)old?.FirstOrDefault(o => (int)o["mineralId"] == (int)c["mineralId"])?["mineralName"] ?? ""
                 }).ToArray());
             }
+        }
+
+        // Spielstand mit quests (je aktive Mission; playerMissionId = userId * 1000 + missionId, Fortschritt =
+        // erledigte Objectives / Anzahl, Beschreibung des aktuellen) und tutorialDone (alle "tutorial"-Missionen erledigt).
+        JsonObject LoadOf(Player p)
+        {
+            var load = p.Load.DeepClone().AsObject();
+            load["quests"] = new JsonArray(ActiveMissions(p).Select(m =>
+            {
+                var objectives = m["objectives"].AsArray();
+                var open = objectives.Where(o => (int)o["progress"] < (int)o["target_count"]).OrderBy(o => (int)o["step_order"]).ToList();
+                return (JsonNode)new JsonObject
+                {
+                    ["playerMissionId"] = (int)p.Load["userId"] * 1000 + (int)m["id"], ["missionId"] = (int)m["id"], ["title"] = (string)m["name"],
+                    ["description"] = (string)open[0]["description"], ["currentProgress"] = objectives.Count - open.Count, ["requiredProgress"] = objectives.Count
+                };
+            }).ToArray());
+            load["tutorialDone"] = _missions.Where(m => (string)m["mission_type"] == "tutorial").All(m => p.Done.Contains((int)m["id"]));
+            return load;
         }
 
         // Aktiv: nicht erledigt und die Vorgänger-Mission ("after") erledigt; progress je Spieler.
