@@ -94,7 +94,7 @@ public class FuelBarUI : MonoBehaviour
     void Start()
     {
 
-        // Takes the first FuelSystem in the scene. If there is none, Update does nothing.
+        // Takes the first FuelSystem in the scene. If there is none, Update keeps looking.
         if (fuelSystem == null)
 
             fuelSystem = FindFirstObjectByType<FuelSystem>();
@@ -149,7 +149,8 @@ public class FuelBarUI : MonoBehaviour
 
     {
 
-        // Without a FuelSystem, the bar, text and icon are never updated.
+        // Without a FuelSystem, the bar, text and icon are not updated.
+        if (fuelSystem == null) fuelSystem = FindFirstObjectByType<FuelSystem>();
         if (fuelSystem == null) return;
 
 

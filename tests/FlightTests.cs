@@ -99,8 +99,6 @@ namespace Tests
         [Fact]
         public void Fuel_DrainsByThrustAndBoost_BoostSpeedsShip_BarTextIconAndBoostTextFollow()
         {
-            var ship = Ship(fuel: true);
-            var fuel = ship.GetComponent<FuelSystem>();
             var bar = Ui<FuelBarUI>("FuelBar");
             bar.fuelBar = Ui<Slider>("Slider");
             var fillImage = Ui<Image>("Fill");
@@ -111,6 +109,9 @@ namespace Tests
             var boostFill = Ui<Image>("BoostFill");
             var boostText = Ui<TextMeshProUGUI>("BoostText");
             boost.SetSerialized("boostFillImage", boostFill); boost.SetSerialized("boostText", boostText);
+            EngineHost.Frame();                     // Start der Anzeigen vor dem Spawn des Schiffs
+            var ship = Ship(fuel: true);
+            var fuel = ship.GetComponent<FuelSystem>();
             EngineHost.Frame();
             Assert.Equal(("VOLL", "BOOST 100%"), (bar.fuelText.text, boostText.text));
             Assert.Equal(bar.boostIdleColor, bar.boostIcon.color);
@@ -130,7 +131,7 @@ namespace Tests
 
             Keyboard.current.spaceKey.Release();
             fuel.SetFuel(100f, 1000f);
-            EngineHost.Frame();
+            EngineHost.Frames(2);                   // die Anzeigen laufen vor dem Schiff: ein Frame später
             Assert.Equal(bar.fuelLowColor, fillImage.color);
             Assert.StartsWith("BOOST 1", boostText.text);
 

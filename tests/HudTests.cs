@@ -141,13 +141,24 @@ namespace Tests
             radar.radarContainer = Ui<RectTransform>("Container");
             radar.radarBackground = Ui<Image>("Background");
             (radar.enemyBlipPrefab, radar.asteroidBlipPrefab, radar.stationBlipPrefab) = (Prefab("E"), Prefab("A"), Prefab("S"));
+            radar.enemyBlipPrefab.AddComponent<RadarBlip>(); // Blip-Prefab mit eigenem RadarBlip
             radar.sectorMapButton = Ui<Button>("SectorMapBtn");
             var map = SectorMap();
 
             EngineHost.Frames(20);
             var blips = radar.radarBackground.GetComponentsInChildren<RadarBlip>();
             Assert.Equal(new[] { "A(Clone)", "E(Clone)", "S(Clone)" }, blips.Select(b => b.name).OrderBy(n => n));
-            Near(new Vector2(0, 15), blips.Single(b => b.name == "E(Clone)").GetComponent<RectTransform>().anchoredPosition);
+            var e = blips.Single(b => b.name == "E(Clone)");
+            Near(new Vector2(0, 15), e.GetComponent<RectTransform>().anchoredPosition);
+
+            radar.radarRange = 5000f;                // der Blip behält seine 1000: außerhalb versteckt, zurück wieder sichtbar
+            enemy.transform.position = new Vector3(0, 0, 1500);
+            EngineHost.Frames(20);
+            Assert.Equal(0f, e.GetComponent<CanvasGroup>().alpha);
+            enemy.transform.position = new Vector3(0, 0, 100);
+            EngineHost.Frames(20);
+            Assert.True(e.gameObject.activeSelf && e.GetComponent<CanvasGroup>().alpha == 1f);
+            radar.radarRange = 1000f;
 
             UnityEngine.Object.Destroy(enemy);
             EngineHost.Frames(20);

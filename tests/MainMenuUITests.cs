@@ -72,6 +72,7 @@ namespace Tests
                 Assert.Equal(message, Text("FeedbackLabel"));
                 Assert.False(Q<Button>("PlayButton").enabledSelf);
                 Assert.Equal(State.LoadingSector, gsm.CurrentState);
+                Assert.Equal(scene == "Game" ? "sector-7" : "tutorial", GameSession.Instance.CurrentSectorKey); // Zone des Sektors
             }
         }
 

@@ -71,7 +71,7 @@ namespace Tests
             s7.SetTutorialTarget(false);
             EngineHost.Frames(2);
             Assert.Equal(Vector3.one, s7.transform.localScale);
-            Assert.Equal(0.5f, s7.background.color.a);
+            Assert.Equal(s7.defaultColor, s7.background.color); // wieder das normale Aussehen, nicht gelb
 
             map.Toggle();
             Assert.False(map.IsOpen);

@@ -44,14 +44,16 @@ namespace Tests
         [InlineData("veteran-token", "Game", "sector-7")]
         public void Play_LoadsPlayer_NewPlayerToTutorial_VeteranToLastSector(string token, string scene, string sector)
         {
-            var (gs, _, seen) = Systems(token);
+            var (gs, gsm, seen) = Systems(token);
+            string keyAtLoading = null; // was der Ladebildschirm bei LoadingSector zeigt
+            gsm.OnStateChanged += (_, n) => { if (n == State.LoadingSector) keyAtLoading = gs.CurrentSectorKey; };
             foreach (var n in new[] { "TutorialSektor", "TutorialUI", "Game" }) EngineHost.DefineScene(n, null);
             var m = MainMenu();
 
             m.play.Click();
 
             Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == scene));
-            Assert.Equal(sector, gs.CurrentSectorKey);
+            Assert.Equal((sector, sector), (gs.CurrentSectorKey, keyAtLoading));
             Assert.Equal(new[] { State.Authenticating, State.Authenticated, State.LoadingSector }, seen);
         }
 
@@ -195,6 +197,8 @@ namespace Tests
             Assert.True(f.questPanel.activeSelf);
             f.quests.button.Click(); // nach erneutem Öffnen nur einmal registriert: schließt genau einmal
             Assert.False(f.questPanel.activeSelf);
+            f.quests.button.Click(); // der Button ist vermerkt: der nächste Klick öffnet wieder
+            Assert.True(f.questPanel.activeSelf);
         }
 
         // ── Settings-SubBar ──────────────────────────────────────────────

@@ -208,6 +208,9 @@ namespace Tests
             r.Reconnect.Click();
             Assert.True(EngineHost.RunUntil(() => r.Chat.IsConnected));
             Assert.False(r.Panel.activeSelf);
+
+            Srv.StopZone();                          // ein späterer Ausfall zeigt wieder ein Popup
+            Assert.True(PopupShown(r));
         }
     }
 }

@@ -31,7 +31,9 @@ namespace Tests
             var (gs, _, seen) = Systems(null, State.LoadingSector, true);
             gs.CurrentSectorKey = "tutorial";
             new GameObject("StatTracker").AddComponent<StatTracker>();
-            Scenes("PersistentUI", "MainMenu", "TutorialSektor", "TutorialUI", "Hangar");
+            Scenes("PersistentUI", "MainMenu", "TutorialUI", "Hangar");
+            var prefab = EngineHost.CreatePrefab("Fighter");
+            EngineHost.DefineScene("TutorialSektor", () => new GameObject("Spawner").AddComponent<PlayerSpawner>().SetSerialized("playerShipPrefab", prefab));
             EngineHost.LoadScene("PersistentUI");
             EngineHost.LoadScene("MainMenu");
             var ship = new GameObject("Ship");
@@ -47,6 +49,7 @@ namespace Tests
             Assert.True(Loaded("TutorialUI") && Loaded("PersistentUI"));
             Assert.False(Loaded("MainMenu") || Loaded("Hangar") || Loaded("Boot"));
             Assert.Null(GameObject.Find("MainMenuRoot"));
+            Assert.Equal("TutorialSektor", PlayerSpawner.CurrentPlayerShip.scene.name); // Szene schon aktiv bei Start
             Assert.Equal(new Vector3(1, 2, 3), gs.LastPosition); // vor dem Entladen gesichert
             Assert.False(SceneLoader.IsLoading);
         }
@@ -126,6 +129,10 @@ namespace Tests
 
             gsm.TransitionTo(State.Authenticating, "test"); // neuer Ladeschritt → wieder sichtbar
             Assert.True(EngineHost.RunUntil(() => group.alpha == 1f, 5f));
+            gsm.TransitionTo(State.Ready, "test");
+            gsm.TransitionTo(State.LoadingSector, "test");  // neuer Load in der Haltezeit: kein Ausblenden
+            EngineHost.Frames(120);
+            Assert.Equal(1f, group.alpha);
             gsm.TransitionTo(State.Playing, "test");        // kein Ladezustand → sofort ausblenden
             EngineHost.Frames(30);
             Assert.Equal(0f, group.alpha);
@@ -173,6 +180,7 @@ namespace Tests
             Assert.True(EngineHost.RunUntil(() => gsm.CurrentState == State.Playing));
             Assert.Equal(new[] { State.SpawningObjects, State.InitializingSystems, State.Ready, State.Playing }, seen);
             Assert.Equal(zoneUp ? Srv.ZoneFor("sector-7") : null, gs.ZoneId);
+            Assert.Equal("sector-7", gs.SpawnSectorId); // Saves nennen den geladenen Sektor
         }
     }
 }

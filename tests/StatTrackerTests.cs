@@ -45,7 +45,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AutoSave_OnePerInterval_OnlyWithToken_AndSaveOnQuit()
+        public void AutoSave_OnePerInterval_OnlyWithTokenAfterLoad_AndSaveOnQuit()
         {
             var gs = Session("");
             var ship = Ship(new Vector3(10f, 20f, 30f), 90f);
@@ -53,7 +53,10 @@ namespace Tests
 
             EngineHost.Frames(35, 1f);            // Zyklus bei 30 s ohne Token übersprungen
             gs.Token = "veteran-token";
-            EngineHost.Frames(20, 1f);            // nächster Zyklus erst bei 60 s
+            EngineHost.Frames(30, 1f);            // bei 60 s: Spielstand noch nicht geladen, kein leerer Save
+            Assert.Empty(Srv.Saves);
+            Assert.True(Run(ServerManager.LoadAsync()));
+            EngineHost.Frames(20, 1f);            // nächster Zyklus erst bei 90 s
             Assert.Empty(Srv.Saves);
             Assert.True(EngineHost.RunUntil(() => Srv.Saves.Count == 1, 10f, 1f));
             Assert.Equal((10f, 30f, 90f), (Saved(0, "posX"), Saved(0, "posZ"), System.MathF.Round(Saved(0, "rotY"), 3)));
@@ -70,6 +73,7 @@ namespace Tests
         public void SavePositionNow_TakesShipPosition_UnlessDocked(bool docked, float expectedX)
         {
             var gs = Session("veteran-token");
+            gs.IsLoaded = true;
             gs.LastPosition = new Vector3(7f, 0f, 0f);
             gs.IsDocked = docked;
             gs.DockedStationName = "Station Ost";

@@ -269,6 +269,12 @@ namespace Tests
             EngineHost.Frames(20);
             Assert.Equal(0f, dim.alpha);
             Assert.False(frame.gameObject.activeSelf || tip.activeSelf || dim.blocksRaycasts);
+
+            h.SetSerialized("dimOverlay", null);            // ohne Overlay versteckt Clear trotzdem
+            h.Highlight("health_bar", "x");
+            h.ClearHighlight();
+            EngineHost.Frames(2);
+            Assert.False(frame.gameObject.activeSelf || tip.activeSelf);
         }
     }
 }

@@ -18,6 +18,8 @@ namespace BrasaVia.Core
         // ── Anmeldung ────────────────────────────────────────────────────────
         public string Token     { get; set; } = "";
         public string Username  { get; set; } = "";
+        /// <summary>Ein LoadAsync war erfolgreich; vorher speichert SaveAsync nichts.</summary>
+        public bool   IsLoaded  { get; set; }
         public int    UserId    { get; set; }
         public int    FactionId { get; set; }
 

@@ -196,9 +196,13 @@ namespace BrasaVia.Core
                 if (unloadOp != null) yield return unloadOp;
             }
 
-            // 2. Neue Spielszene laden (additiv)
+            // 2. Neue Spielszene laden (additiv) und aktiv machen, sobald sie geladen ist —
+            //    vor Start ihrer Objekte, damit z.B. das Spielerschiff in ihr entsteht.
+            void OnLoaded(Scene s, LoadSceneMode mode) { if (s.name == sceneName) SceneManager.SetActiveScene(s); }
+            SceneManager.sceneLoaded += OnLoaded;
             var loadOp = SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
             yield return loadOp;
+            SceneManager.sceneLoaded -= OnLoaded;
 
             // 3. Zugehörige GameplayUI laden
             if (SceneLoader.GameplayUIMap.TryGetValue(sceneName, out string uiScene))

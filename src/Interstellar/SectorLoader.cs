@@ -39,6 +39,8 @@ namespace BrasaVia.Interstellar
         {
             var gsm = GameStateManager.Instance;
             string sectorKey = GameSession.Instance?.CurrentSectorKey;
+            // Der geladene Sektor ist der, den Saves ab jetzt nennen.
+            if (!string.IsNullOrEmpty(sectorKey)) GameSession.Instance.SpawnSectorId = sectorKey;
 
             // 1. Szenen-Objekte spawnen (PlayerSpawner.Start läuft im nächsten Frame)
             gsm?.TransitionTo(GameStateManager.GameState.SpawningObjects, $"Sektor '{sectorKey}'");

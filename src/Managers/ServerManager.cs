@@ -31,8 +31,8 @@ namespace BrasaVia.Managers
         public static async Task<bool> SaveAsync()
         {
             var gs = GameSession.Instance;
-            // Without a session or token nothing is sent, and false is returned.
-            if (gs == null || string.IsNullOrEmpty(gs.Token)) return false;
+            // Without a session, token or loaded game nothing is sent, and false is returned.
+            if (gs == null || string.IsNullOrEmpty(gs.Token) || !gs.IsLoaded) return false;
 
             var weaponsJson = new List<string>();
             foreach (var w in gs.EquippedWeapons)
@@ -98,6 +98,7 @@ namespace BrasaVia.Managers
             gs.SpawnX        = data.posX;
             gs.SpawnY        = data.posY;
             gs.SpawnZ        = data.posZ;
+            gs.LastPosition  = new UnityEngine.Vector3(data.posX, data.posY, data.posZ);
             gs.LastRotationY = data.rotY;
 
             gs.MineralsFerro    = data.mineralsFerro;
@@ -159,6 +160,7 @@ namespace BrasaVia.Managers
 
             UnityEngine.Debug.Log($"[ServerManager] Geladen: {gs.Username} | Sektor {gs.SpawnSectorId} | " +
                                   $"HP {gs.CurrentHP}/{gs.MaxHP} | Credits {gs.Credits} | Minerals F:{gs.MineralsFerro} T:{gs.MineralsTylonite}");
+            gs.IsLoaded = true;
             // A skills failure is only logged. Load still reports true.
             await LoadSkillsAsync();
             return true;

@@ -75,8 +75,8 @@ namespace BrasaVia.Network
         void OnZoneConnected()
         {
             Debug.Log("[ConnectionMonitor] Zone verbunden — starte Überwachung.");
-            // Clearing the flag here re-arms the popup; apart from a failed reconnect it is never
-            // reset, so only one popup shows per zone connection.
+            // Clearing the flag here re-arms the popup; apart from a failed reconnect and the chat
+            // reconnect click it is never reset, so only one popup shows per zone connection.
             _popupShown = false;
 
             // Restarting both loops keeps a single instance of each even if Connected fires
@@ -209,6 +209,8 @@ namespace BrasaVia.Network
             if (session == null) return;
 
             Debug.Log("[ConnectionMonitor] Versuche Chat-Reconnect...");
+            // Der Klick hat das Popup geschlossen: spätere Abbrüche zeigen wieder eines.
+            _popupShown = false;
             StartCoroutine(ReconnectChatCoroutine(session.Token));
         }
 
@@ -225,8 +227,8 @@ namespace BrasaVia.Network
 
         void ShowDisconnect(string reason, Action onReconnect)
         {
-            // Only the first reason is shown until OnZoneConnected (or a failed reconnect) clears
-            // the flag; later disconnect reports are dropped.
+            // Only the first reason is shown until OnZoneConnected (or a failed reconnect, or the
+            // chat reconnect click) clears the flag; later disconnect reports are dropped.
             if (_popupShown) return;
             _popupShown = true;
 

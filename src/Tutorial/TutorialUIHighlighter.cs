@@ -146,9 +146,9 @@ namespace BrasaVia.Tutorial
 
         private IEnumerator FadeCoroutine(float target, Action onComplete)
         {
-            // Without an overlay the coroutine ends before onComplete, so ClearHighlight then
-            // never hides the frame or tooltip.
-            if (dimOverlay == null) yield break;
+            // Without an overlay there is nothing to fade: onComplete runs at once, so
+            // ClearHighlight still hides the frame and tooltip.
+            if (dimOverlay == null) { onComplete?.Invoke(); yield break; }
 
             if (target > 0f)
             {

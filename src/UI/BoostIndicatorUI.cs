@@ -20,8 +20,7 @@ namespace BrasaVia.UI
         private MouseSteering _playerShip;
 
         /// <summary>
-        /// The ship is searched for once; if none exists at Start, this indicator stays idle for
-        /// good.
+        /// The ship is searched for at Start; if none exists yet, Update keeps searching.
         /// </summary>
         void Start()
         {
@@ -40,6 +39,7 @@ namespace BrasaVia.UI
 
         void Update()
         {
+            if (_playerShip == null) _playerShip = FindFirstObjectByType<MouseSteering>();
             if (_playerShip == null)
             {
                 return;

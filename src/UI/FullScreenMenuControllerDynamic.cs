@@ -320,9 +320,9 @@ namespace BrasaVia.UI
             // type with no button, opens the menu with no submenu.
             if (menuButton?.submenuPanel != null)
             {
-                // This does not set _currentActiveMenuButton, so a later click on that button
-                // opens the panel through ShowSubmenu's toggle, which closes it.
                 ShowSubmenu(menuButton.submenuPanel);
+                // Recorded as after a click, so the next click on that button closes the panel.
+                _currentActiveMenuButton = menuButton;
             }
         }
 

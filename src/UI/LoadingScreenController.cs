@@ -34,6 +34,7 @@ namespace BrasaVia.UI
 
         private Coroutine _fadeCoroutine;
         private Coroutine _colorCoroutine;
+        private Coroutine _hideCoroutine;
         private bool _visible;
 
         private void Awake()
@@ -80,16 +81,16 @@ namespace BrasaVia.UI
             GameStateManager.GameState newState)
         {
             var (show, progress, status, barColor) = GetLoadingConfig(newState);
+            // A pending hide from an earlier Ready is cancelled by every later state.
+            if (_hideCoroutine != null) { StopCoroutine(_hideCoroutine); _hideCoroutine = null; }
 
             if (show)
             {
                 SetProgress(progress, status, barColor);
                 UpdateSubText(newState);
                 if (!_visible) Show();
-                // Every Ready notice starts its own delayed hide, and these are not cancelled, so
-                // a later loading state can still be hidden by an earlier Ready timer.
                 if (newState == GameStateManager.GameState.Ready)
-                    StartCoroutine(HideAfterDelay(readyHoldTime));
+                    _hideCoroutine = StartCoroutine(HideAfterDelay(readyHoldTime));
             }
             else
             {

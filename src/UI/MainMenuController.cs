@@ -178,9 +178,9 @@ namespace BrasaVia.UI
             if (versionLabel != null)
             {
                 versionLabel.richText = true;
-                // Only non-stable channels get a coloured tag, e.g. a beta build shows the version
+                // Only channels with a label get a coloured tag, e.g. a beta build shows the version
                 // number followed by the channel label in brackets.
-                string channelTag = ChannelInfo.IsStable ? "" : $" <color=#FFB300>[{ChannelInfo.ChannelLabel}]</color>";
+                string channelTag = ChannelInfo.ChannelLabel == "" ? "" : $" <color=#FFB300>[{ChannelInfo.ChannelLabel}]</color>";
                 versionLabel.text = $"v{ChannelInfo.Version}{channelTag}";
             }
 
@@ -287,6 +287,9 @@ namespace BrasaVia.UI
 
             // Bereit, Welt bauen
             gsm?.TransitionTo(GameStateManager.GameState.Authenticated, "MainMenu: Launcher-Token ok");
+            // The sector key is set before LoadingSector so the loading screen and the new
+            // scene can read it.
+            session.CurrentSectorKey = session.TutorialDone ? session.LastSector : "tutorial";
             // Authenticated comes before LoadingSector so the state machine passes through each
             // step in order.
             gsm?.TransitionTo(GameStateManager.GameState.LoadingSector, "MainMenu: starting game");
@@ -295,15 +298,11 @@ namespace BrasaVia.UI
             {
                 string sec = session.LastSector;
                 Debug.Log($"[MainMenu] Tutorial done, loading sector: '{sec}'");
-                // The sector key is set before the scene loads so the loading screen and the new
-                // scene can read it.
-                session.CurrentSectorKey = sec;
                 SceneLoader.LoadSector(sec);
             }
             else
             {
                 Debug.Log("[MainMenu] New player, starting tutorial.");
-                session.CurrentSectorKey = "tutorial";
                 SceneLoader.Load("TutorialSektor");
             }
         }

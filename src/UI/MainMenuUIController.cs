@@ -329,6 +329,7 @@ namespace BrasaVia.UI
                     sectorName = "alpha-prime";
 
                 Debug.Log($"[MainMenuUI] Tutorial done, loading sector: '{sectorName}'");
+                session.CurrentSectorKey = sectorName;
                 SceneLoader.LoadSector(sectorName);
             }
             else
@@ -336,6 +337,7 @@ namespace BrasaVia.UI
                 Debug.Log("[MainMenuUI] New player, starting tutorial.");
                 // Any player without TutorialDone gets the tutorial scene, whatever LastSector
                 // holds.
+                session.CurrentSectorKey = "tutorial";
                 SceneLoader.Load("TutorialSektor");
             }
         }

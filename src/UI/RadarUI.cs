@@ -316,9 +316,9 @@ namespace BrasaVia.UI
             // Instanziiere als Child von Background (damit auf rundem Bild)
             Transform instanceParent = radarBackground != null ? radarBackground.transform : radarContainer;
             GameObject blipObj = UnityEngine.Object.Instantiate(prefab, instanceParent);
-            // AddComponent always adds a new RadarBlip, so if the prefab already has one, the
-            // instance has two, and only this new one gets Initialize.
-            RadarBlip blip = blipObj.AddComponent<RadarBlip>();
+            // The prefab's own RadarBlip is used when it has one; otherwise one is added.
+            RadarBlip blip = blipObj.GetComponent<RadarBlip>();
+            if (blip == null) blip = blipObj.AddComponent<RadarBlip>();
             // radarRange is copied into the blip here, so changes made later apply only to blips
             // created after that.
             blip.Initialize(target, _playerShip.transform, radarUIRadius, radarRange);
@@ -377,6 +377,7 @@ namespace BrasaVia.UI
         private float _radarUIRadius;
         private float _radarRange;
         private RectTransform _rectTransform;
+        private CanvasGroup _canvasGroup;
 
         public void Initialize(Transform target, Transform playerTransform, float radarUIRadius, float radarRange)
         {
@@ -385,6 +386,8 @@ namespace BrasaVia.UI
             _radarUIRadius = radarUIRadius;
             _radarRange = radarRange;
             _rectTransform = GetComponent<RectTransform>();
+            _canvasGroup = GetComponent<CanvasGroup>();
+            if (_canvasGroup == null) _canvasGroup = gameObject.AddComponent<CanvasGroup>();
         }
 
         void Update()
@@ -409,19 +412,13 @@ namespace BrasaVia.UI
             // Wenn außerhalb Radar-Reichweite, verstecke Blip
             if (radarPos.magnitude > _radarRange)
             {
-                // Once inactive, Update no longer runs on this object, so it stays hidden until
-                // RadarUI destroys it or makes a new blip.
-                if (gameObject.activeSelf)
-                {
-                    gameObject.SetActive(false);
-                }
+                // Hidden by its CanvasGroup, not SetActive, so Update keeps running and shows it
+                // again when the target comes back into range.
+                _canvasGroup.alpha = 0f;
                 return;
             }
 
-            if (!gameObject.activeSelf)
-            {
-                gameObject.SetActive(true);
-            }
+            _canvasGroup.alpha = 1f;
 
             // Normalisiere und skaliere zu UI-Koordinaten
             radarPos = radarPos * (_radarUIRadius / _radarRange);

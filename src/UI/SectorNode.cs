@@ -221,12 +221,14 @@ namespace BrasaVia.UI
                 StopCoroutine(_blinkCoroutine);
                 _blinkCoroutine = null;
 
-                // Ursprünglichen Zustand wiederherstellen
-                if (background != null)
+                // Ursprünglichen Zustand wiederherstellen: die Farben des Sektors wie nach Initialize
+                if (SectorData != null)
+                {
+                    Initialize(SectorData);
+                }
+                else if (background != null)
                 {
                     Color color = background.color;
-                    // Only alpha is restored; the RGB left by the blink's yellow stays until
-                    // Initialize runs again.
                     color.a = GetBaseAlpha();
                     background.color = color;
                 }

@@ -23,8 +23,7 @@ namespace BrasaVia.UI
         private Vector2 _crosshairOffset;
 
         /// <summary>
-        /// Looks up MouseSteering only once. If it is not there at Start, this component stays idle
-        /// for its whole lifetime.
+        /// Looks up MouseSteering at Start; if it is not there yet, Update keeps looking.
         /// </summary>
         private void Start()
         {
@@ -44,6 +43,7 @@ namespace BrasaVia.UI
 
         private void Update()
         {
+            if (_playerShip == null) _playerShip = FindFirstObjectByType<MouseSteering>();
             if (_playerShip == null || steeringCrosshair == null)
                 return;
             
