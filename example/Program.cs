@@ -1,9 +1,12 @@
 // Startet das Spiel auf der Engine-Stand-in: Frame-Schleife in Echtzeit (60 Hz), Argumente des Launchers
 // (-token, -username, -channel) liest das Spiel selbst. Jede Zeile auf der Standardeingabe ist eine Eingabe des
-// Spielers: `click NAME` klickt den Button des Objekts NAME, `key TASTE` drückt eine Taste einen Frame lang,
-// `text NAME` zeigt den Text des Objekts NAME, `quit` beendet. Die Debug-Ausgaben des Spiels erscheinen auf der Konsole.
+// Spielers: `click NAME` klickt den Button des Objekts NAME, `key TASTE` drückt eine Taste einen Frame lang (`key 1`
+// = Ziffer 1), `type NAME TEXT` setzt den Text des Eingabefelds NAME, `mouse DX DY` bewegt die Maus bei gehaltener
+// rechter Taste einen Frame lang, `text NAME` zeigt die Texte des Objekts NAME und seiner Kinder, `quit` beendet.
+// Die Debug-Ausgaben des Spiels erscheinen auf der Konsole.
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -39,26 +42,43 @@ namespace Example
 
         private static void Handle(string line)
         {
-            var parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return;
+            var go = parts.Length > 1 ? GameObject.Find(parts[1]) : null;
             switch (parts[0])
             {
                 case "quit": Application.Quit(); break;
                 case "click":
-                    var go = parts.Length > 1 ? GameObject.Find(parts[1]) : null;
                     var button = go != null ? go.GetComponent<UnityEngine.UI.Button>() : null;
                     if (button != null) button.Click(); else Console.WriteLine($"[Host] Kein Button '{(parts.Length > 1 ? parts[1] : "")}'");
                     break;
                 case "key":
-                    if (parts.Length > 1 && Enum.TryParse<Key>(parts[1], true, out var key)) Keyboard.current[key].Tap();
+                    var k = parts.Length > 1 ? parts[1] : "";
+                    if (k.Length == 1 && char.IsDigit(k[0])) k = "Digit" + k; // `key 1` = Ziffer 1
+                    if (!int.TryParse(k, out _) && Enum.TryParse<Key>(k, true, out var key)) Keyboard.current[key].Tap();
                     else Console.WriteLine("[Host] Unbekannte Taste");
                     break;
-                case "text":
-                    // Statt eines Bildschirms: zeigt den Text des Objekts NAME.
-                    var label = parts.Length > 1 ? GameObject.Find(parts[1])?.GetComponent<TMPro.TMP_Text>() : null;
-                    Console.WriteLine(label != null ? $"[Host] {parts[1]}: {label.text}" : "[Host] Kein Text");
+                case "type":
+                    var input = go != null ? go.GetComponent<TMPro.TMP_InputField>() : null;
+                    if (input != null) input.text = parts.Length > 2 ? parts[2] : ""; else Console.WriteLine("[Host] Kein Eingabefeld");
                     break;
-                default: Console.WriteLine("[Host] Befehle: click NAME | key TASTE | text NAME | quit"); break;
+                case "mouse":
+                    // Rechte Taste gehalten und Maus bewegt, für den nächsten Frame.
+                    if (parts.Length == 3 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var dx)
+                        && float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var dy))
+                    {
+                        Mouse.current.rightButton.Tap();
+                        Mouse.current.SetDelta(new Vector2(dx, dy));
+                    }
+                    else Console.WriteLine("[Host] Aufruf: mouse DX DY");
+                    break;
+                case "text":
+                    // Statt eines Bildschirms: die sichtbaren Texte des Objekts NAME und darunter.
+                    var labels = go != null ? go.GetComponentsInChildren<TMPro.TMP_Text>() : Array.Empty<TMPro.TMP_Text>();
+                    foreach (var label in labels) Console.WriteLine($"[Host] {label.name}: {label.text}");
+                    if (labels.Length == 0) Console.WriteLine("[Host] Kein Text");
+                    break;
+                default: Console.WriteLine("[Host] Befehle: click NAME | key TASTE | type NAME TEXT | mouse DX DY | text NAME | quit"); break;
             }
         }
     }

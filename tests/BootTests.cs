@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// Jobs 1 und 2: der Start über das Beispiel, wie der Spieler ihn erlebt.
+    /// Jobs 1 und 2: der Start über das Beispiel, wie der Spieler ihn erlebt; nach Play Chat und Verbindungs-Popup.
     public class BootTests : ServerTestBase
     {
         [Fact]
@@ -45,11 +45,28 @@ namespace Tests
         }
 
         [Fact]
-        public void Start_ShowsVersionFromFile_AndChannelTag()
+        public void Play_ConnectsTheChatWindow_ZoneDropShowsTheDisconnectPopup()
+        {
+            GameBoot.Boot();
+            GameSession.Instance.Token = "veteran-token";
+            GameObject.Find("PlayButton").GetComponent<UnityEngine.UI.Button>().Click();
+            Assert.True(EngineHost.RunUntil(() => GameStateManager.Instance.CurrentState == GameStateManager.GameState.Playing
+                && GameObject.Find("ChatStatus")?.GetComponent<TMPro.TMP_Text>().text == "Verbunden [OK]", 30f));
+
+            Srv.StopZone();
+            Assert.True(EngineHost.RunUntil(() => GameObject.Find("ReasonText") != null));
+            Assert.Equal("Verbindung zur Spielzone unterbrochen.", GameObject.Find("ReasonText").GetComponent<TMPro.TMP_Text>().text);
+            Assert.NotNull(GameObject.Find("ReconnectButton"));
+        }
+
+        [Theory]
+        [InlineData("Beta", "v1.2.3 <color=#FFB300>[BETA]</color>")]
+        [InlineData("nightly", "v1.2.3")]   // unbekannter Kanal: kein Label, kein Tag
+        public void Start_ShowsVersionFromFile_AndChannelTag(string channel, string label)
         {
             var dir = Directory.CreateTempSubdirectory().FullName;
             File.WriteAllText(Path.Combine(dir, "version.txt"), " 1.2.3\n");
-            var psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Example.dll")}\" -channel Beta")
+            var psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Example.dll")}\" -channel {channel}")
             { RedirectStandardInput = true, RedirectStandardOutput = true };
             psi.Environment["UNITY_DATA_PATH"] = Path.Combine(dir, "Game_Data");
             psi.Environment["SC_AUTH_URL"] = Srv.AuthUrl;
@@ -58,7 +75,7 @@ namespace Tests
             p.StandardInput.WriteLine("quit");
             var output = p.StandardOutput.ReadToEndAsync();
             Assert.True(p.WaitForExit(30000));
-            Assert.Contains("[Host] VersionLabel: v1.2.3 <color=#FFB300>[BETA]</color>", output.Result);
+            Assert.Contains($"[Host] VersionLabel: {label}\n", output.Result);
         }
     }
 }
