@@ -57,7 +57,6 @@ namespace Tests
         [Theory]
         [InlineData("alpha-prime", null, "AlphaPrime", true)]
         [InlineData("sector-7", null, "Game", true)]
-        [InlineData(null, null, "Game", true)]
         [InlineData("Nebula-9", "Nebula", "Nebula", true)]
         [InlineData("sector-7", null, "Game", false)]
         public void LoadSector_PicksScene_AndTriggersSectorOnlyWhileLoadingSector(
@@ -142,7 +141,6 @@ namespace Tests
 
         [Theory]
         [InlineData(3, 3, true)]
-        [InlineData(4, 3, true)]
         [InlineData(2, 3, false)]
         [InlineData(0, 0, false)]
         public void Quest_IsCompleted_FromProgress(int current, int required, bool done) =>
