@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -157,15 +158,17 @@ namespace Tests
             Assert.Equal(reason, r.Reason.text);
             Assert.True(r.Reconnect.gameObject.activeSelf);
 
-            // Weitere Meldungen desselben Ausfalls (Drop, Master, Stille) ersetzen das Popup nicht
+            // Weitere Meldungen desselben Ausfalls (Drop, Master, Stille, Chat) ersetzen das Popup nicht
             Srv.StopZone();
+            Srv.DropChat();
+            Assert.True(EngineHost.RunUntil(() => !r.Chat.IsConnected));
             EngineHost.Frames(300, 0.1f);
             Assert.Equal(reason, r.Reason.text);
 
             Srv.StartZone();
-            r.Reconnect.Click();
+            r.Reconnect.Click();                     // bringt Zone und Chat zurück
             Assert.False(r.Panel.activeSelf);
-            Assert.True(EngineHost.RunUntil(() => r.ZoneConnects == 2));
+            Assert.True(EngineHost.RunUntil(() => r.ZoneConnects == 2 && r.Chat.IsConnected));
 
             Srv.StopZone();
             Assert.True(PopupShown(r));
@@ -198,15 +201,19 @@ namespace Tests
         }
 
         [Fact]
-        public void Monitor_ChatDrop_PopupReconnectsChat()
+        public void Monitor_ChatDrop_PopupReconnectsChat_AndTheZoneLostMeanwhile()
         {
             var r = Monitor("sector-7");
             Srv.DropChat();
             Assert.True(PopupShown(r));
             Assert.Equal("Chat-Verbindung unterbrochen.", r.Reason.text);
+            Srv.StopZone();                          // zweiter Abbruch: kein eigenes Popup
+            Assert.True(EngineHost.RunUntil(() => EngineHost.Logs.Any(l => l.Contains("Zone-Disconnect erkannt"))));
+            Assert.Equal("Chat-Verbindung unterbrochen.", r.Reason.text);
 
+            Srv.StartZone();
             r.Reconnect.Click();
-            Assert.True(EngineHost.RunUntil(() => r.Chat.IsConnected));
+            Assert.True(EngineHost.RunUntil(() => r.Chat.IsConnected && r.ZoneConnects == 2));
             Assert.False(r.Panel.activeSelf);
 
             Srv.StopZone();                          // ein späterer Ausfall zeigt wieder ein Popup

@@ -141,8 +141,8 @@ namespace Tests
             Assert.False(spawner.activeSelf);
 
             // navigate_to: Wegpunkt markiert, Ankunft meldet Fortschritt
-            mission.StartMission();
-            Assert.True(EngineHost.RunUntil(() => Marked(beacon1.gameObject)));
+            mission.StartMission();                         // kleine Schritte: die Mission wartet 5 s Spielzeit aufs Backend
+            Assert.True(EngineHost.RunUntil(() => Marked(beacon1.gameObject), 10f, 0.001f));
             Keyboard.current.mKey.Tap(); EngineHost.Frames(2);
             Assert.True(map.IsOpen);
             Keyboard.current.mKey.Tap(); EngineHost.Frames(2);
@@ -188,9 +188,9 @@ namespace Tests
         }
 
         [Fact]
-        public void Reload_RaisesCompletedBeforeActivated_MissionCompletedWhenItLeaves_UpdatedLast_KeepsObjectInstances()
+        public void Reload_RaisesCompletedBeforeActivated_MissionCompletedWhenItLeaves_UpdatedLast_KeepsObjectInstances_QuestsFollow()
         {
-            Session("new-player-token");
+            var session = Session("new-player-token");
             var mm = Missions();
             var events = new List<string>();
             mm.OnObjectiveActivated += o => events.Add("activated " + o.id);
@@ -208,11 +208,15 @@ namespace Tests
             Run(mm.UpdateProgress(1, 12, 2));
             Assert.Same(kill, mm.GetCurrentObjective());    // gecachte Referenz sieht den neuen Fortschritt
             Assert.Equal(2, kill.progress);
+            var q = Assert.Single(session.CurrentQuests);   // Quest: erledigte Objectives / Anzahl, aktuelles Objective
+            Assert.Equal((1, "Grundausbildung", 1, 3, "Zerstöre 3 Trainingsdrohnen."), (q.MissionId, q.Title, q.CurrentProgress, q.RequiredProgress, q.Description));
             Run(mm.UpdateProgress(1, 12, 3));
             events.Clear();
             Run(mm.UpdateProgress(1, 13, 5));
             Assert.Equal(new[] { "completed 13", "mission 1", "activated 21", "updated" }, events);
             Assert.Equal("Erster Auftrag", mm.GetActiveMissions().Single().name);
+            q = Assert.Single(session.CurrentQuests);       // abgeschlossene Mission geht, Folgemission kommt
+            Assert.Equal((2, "Erster Auftrag", 0, 1), (q.MissionId, q.Title, q.CurrentProgress, q.RequiredProgress));
         }
 
         [Fact]

@@ -160,6 +160,7 @@ namespace BrasaVia.Core
                 }
 
             _activeMissions = loaded;
+            SyncQuests();
             var currentObjective = GetCurrentObjective();
             Debug.Log($"[MissionManager] {loaded.Count} aktive Missionen geladen. Aktuelles Objective: {currentObjective?.description ?? "keins"}");
 
@@ -170,6 +171,27 @@ namespace BrasaVia.Core
             if (currentObjective != null && currentObjective.id != previousObjective?.id)
                 OnObjectiveActivated?.Invoke(currentObjective);
             OnMissionsUpdated?.Invoke();
+        }
+
+        /// <summary>
+        /// Bringt GameSession.CurrentQuests in Gleichschritt mit den aktiven Missionen (wie das Backend beim Laden):
+        /// je Mission ein Eintrag, Fortschritt = erledigte Objectives / Anzahl, Beschreibung des aktuellen Objectives.
+        /// </summary>
+        private void SyncQuests()
+        {
+            var quests = GameSession.Instance?.CurrentQuests;
+            if (quests == null) return;
+
+            quests.RemoveAll(q => !_activeMissions.Any(m => m.id == q.MissionId));
+            foreach (var mission in _activeMissions)
+            {
+                var objectives = mission.objectives ?? Array.Empty<ObjectiveData>();
+                var quest = quests.FirstOrDefault(q => q.MissionId == mission.id);
+                if (quest == null) quests.Add(quest = new GameSession.ActiveQuest { MissionId = mission.id, Title = mission.name });
+                quest.CurrentProgress  = objectives.Count(o => o.progress >= o.target_count);
+                quest.RequiredProgress = objectives.Length;
+                quest.Description      = objectives.OrderBy(o => o.step_order).FirstOrDefault(o => o.progress < o.target_count)?.description ?? "";
+            }
         }
 
     }

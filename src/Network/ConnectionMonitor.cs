@@ -30,6 +30,8 @@ namespace BrasaVia.Network
 
         // Interner Zustand
         bool _popupShown;
+        // Zone verloren (Überwachung gestoppt) und noch nicht wieder verbunden
+        bool _zoneLost;
         Coroutine _masterPollCoroutine;
         Coroutine _silenceWatchCoroutine;
 
@@ -78,6 +80,7 @@ namespace BrasaVia.Network
             // Clearing the flag here re-arms the popup; apart from a failed reconnect and the chat
             // reconnect click it is never reset, so only one popup shows per zone connection.
             _popupShown = false;
+            _zoneLost = false;
 
             // Restarting both loops keeps a single instance of each even if Connected fires
             // repeatedly.
@@ -181,6 +184,9 @@ namespace BrasaVia.Network
 
             Debug.Log("[ConnectionMonitor] Versuche Zone-Reconnect...");
             StartCoroutine(ReconnectZoneCoroutine(session.CurrentSectorKey));
+            // Ein Klick bringt jede unterbrochene Verbindung zurück, auch die ohne eigenes Popup.
+            if (ChatClient.Instance != null && !ChatClient.Instance.IsConnected)
+                StartCoroutine(ReconnectChatCoroutine(session.Token));
         }
 
         IEnumerator ReconnectZoneCoroutine(string sectorKey)
@@ -212,6 +218,7 @@ namespace BrasaVia.Network
             // Der Klick hat das Popup geschlossen: spätere Abbrüche zeigen wieder eines.
             _popupShown = false;
             StartCoroutine(ReconnectChatCoroutine(session.Token));
+            if (_zoneLost) StartCoroutine(ReconnectZoneCoroutine(session.CurrentSectorKey));
         }
 
         IEnumerator ReconnectChatCoroutine(string token)
@@ -239,6 +246,8 @@ namespace BrasaVia.Network
 
         void StopMonitoring()
         {
+            // Die Überwachung endet nur, wenn die Zone verloren ist.
+            _zoneLost = true;
             if (_masterPollCoroutine != null) { StopCoroutine(_masterPollCoroutine); _masterPollCoroutine = null; }
             if (_silenceWatchCoroutine != null) { StopCoroutine(_silenceWatchCoroutine); _silenceWatchCoroutine = null; }
         }
