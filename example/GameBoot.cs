@@ -3,6 +3,7 @@
 // Symbole als Text.
 using System.Collections.Generic;
 using BrasaVia.Core;
+using BrasaVia.Data;
 using BrasaVia.Dialogue;
 using BrasaVia.Enemys;
 using BrasaVia.Interstellar;
@@ -317,7 +318,13 @@ namespace Example
             cam.tag = "MainCamera";
             cam.AddComponent<Camera>();
             cam.AddComponent<FollowCamera>();
-            Node("PlayerSpawner").AddComponent<PlayerSpawner>().SetSerialized("playerShipPrefab", ShipPrefab());
+            // Schiffs-Datenbank wie das Asset im Projekt: die Schiffe der Stand-in-Spieler (ID 1 Scout, 7 Korvette).
+            var ships = ScriptableObject.CreateInstance<ShipDatabase>();
+            ships.ships.Add(new ShipEntry { shipId = 1, shipClass = "Scout", prefab = ShipPrefab() });
+            ships.ships.Add(new ShipEntry { shipId = 7, shipClass = "Korvette", prefab = ShipPrefab() });
+            Node("PlayerSpawner").AddComponent<PlayerSpawner>()
+                .SetSerialized("shipDatabase", ships)
+                .SetSerialized("playerShipPrefab", ShipPrefab());
         }
 
         // Sektor: um den Spawnpunkt des Servers (120.5, -4, 880.25; Nase nach +X) zwei Asteroiden in Scan-Reichweite (80),
@@ -331,7 +338,8 @@ namespace Example
             Enemy("Pirat-2", "Pirat", new Vector3(120.5f, -4f, 680.25f));
         }
 
-        // Tutorial: Spawn (0, 0, -200), Nase nach +Z; Wegpunkt 1 voraus, die drei Trainingsdrohnen dahinter in Waffenreichweite.
+        // Tutorial: Spawn (0, 0, -200), Nase nach +Z; Wegpunkt 1 voraus, die drei Trainingsdrohnen dahinter in Waffenreichweite,
+        // das Asteroidenfeld des collect-Schritts mit fünf Ferro-Erz-Items (Aufsammeln: `click Ferro-Erz-N`).
         private static void BuildTutorial()
         {
             BuildGame();
@@ -340,9 +348,13 @@ namespace Example
             var beacon2 = Node("Beacon2").transform;
             beacon2.position = new Vector3(100, 0, 200);
             for (int i = 0; i < 3; i++) Enemy($"Trainingsdrohne-{i + 1}", "Trainingsdrohne", new Vector3(20 * i - 20, 0, 120));
+            var field = Node("Asteroidenfeld");
+            field.transform.position = new Vector3(-60, 0, 160);
+            for (int i = 0; i < 5; i++) Node($"Ferro-Erz-{i + 1}").transform.SetParent(field.transform, false);
             Node("TutorialMission").AddComponent<TutorialMission>()
                 .SetSerialized("beacon1", beacon1)
-                .SetSerialized("beacon2", beacon2);
+                .SetSerialized("beacon2", beacon2)
+                .SetSerialized("asteroidSpawnerGO", field);
         }
 
         private static void BuildTutorialUI()
@@ -361,6 +373,7 @@ namespace Example
             ui.skipButton.onClick.AddListener(ui.OnSkipClicked);
             ui.canvasGroup = canvas.gameObject.AddComponent<CanvasGroup>();
             ui.factionPanel = Node("FactionPanel", canvas.transform);
+            Button("FactionButton", ui.factionPanel.transform).onClick.AddListener(() => TutorialMission.Instance.OnFactionSelected());
             Node("TutorialController").AddComponent<TutorialController>();
 
             // Hervorhebung mit der Hüllen-Leiste des Kampf-HUDs als "health_bar".

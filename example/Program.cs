@@ -1,8 +1,9 @@
 // Startet das Spiel auf der Engine-Stand-in: Frame-Schleife in Echtzeit (60 Hz), Argumente des Launchers
 // (-token, -username, -channel) liest das Spiel selbst. Jede Zeile auf der Standardeingabe ist eine Eingabe des
-// Spielers: `click NAME` klickt den Button des Objekts NAME, `key TASTE` drückt eine Taste einen Frame lang (`key 1`
-// = Ziffer 1), `type NAME TEXT` setzt den Text des Eingabefelds NAME, `mouse DX DY` bewegt die Maus bei gehaltener
-// rechter Taste einen Frame lang, `text NAME` zeigt die Texte des Objekts NAME und seiner Kinder, `quit` beendet.
+// Spielers: `click NAME` klickt den Button des Objekts NAME (oder sammelt das Erz-Item NAME auf), `key TASTE`
+// drückt eine Taste einen Frame lang (`key 1` = Ziffer 1), `type NAME TEXT` setzt den Text des Eingabefelds NAME,
+// `mouse DX DY` bewegt die Maus bei gehaltener rechter Taste einen Frame lang, `text NAME` zeigt die Texte des
+// Objekts NAME und seiner Kinder, `quit` beendet.
 // Die Debug-Ausgaben des Spiels erscheinen auf der Konsole.
 using System;
 using System.Collections.Concurrent;
@@ -40,7 +41,7 @@ namespace Example
 
         private static string Setting(string env, string fallback) => Environment.GetEnvironmentVariable(env) ?? fallback;
 
-        private static void Handle(string line)
+        public static void Handle(string line)
         {
             var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return;
@@ -50,7 +51,14 @@ namespace Example
                 case "quit": Application.Quit(); break;
                 case "click":
                     var button = go != null ? go.GetComponent<UnityEngine.UI.Button>() : null;
-                    if (button != null) button.Click(); else Console.WriteLine($"[Host] Kein Button '{(parts.Length > 1 ? parts[1] : "")}'");
+                    if (button != null) button.Click();
+                    // Aufsammeln wie der Trigger eines Pickups: ein Erz-Item des Tutorials geht an TutorialMission und verschwindet.
+                    else if (go != null && go.name.StartsWith("Ferro-Erz"))
+                    {
+                        BrasaVia.Tutorial.TutorialMission.Instance.OnItemCollected(go);
+                        UnityEngine.Object.Destroy(go);
+                    }
+                    else Console.WriteLine($"[Host] Kein Button '{(parts.Length > 1 ? parts[1] : "")}'");
                     break;
                 case "key":
                     var k = parts.Length > 1 ? parts[1] : "";

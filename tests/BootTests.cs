@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using BrasaVia.Core;
 using BrasaVia.Dialogue;
+using BrasaVia.Enemys;
 using BrasaVia.Interstellar;
 using BrasaVia.Managers;
 using BrasaVia.Network;
@@ -57,6 +58,36 @@ namespace Tests
             Assert.True(EngineHost.RunUntil(() => GameObject.Find("ReasonText") != null));
             Assert.Equal("Verbindung zur Spielzone unterbrochen.", GameObject.Find("ReasonText").GetComponent<TMPro.TMP_Text>().text);
             Assert.NotNull(GameObject.Find("ReconnectButton"));
+        }
+
+        [Fact]
+        public void Tutorial_FromPlay_PickupsAndFactionButton_EndUnlocked()
+        {
+            GameBoot.Boot();
+            GameSession.Instance.Token = "new-player-token";
+            Program.Handle("click PlayButton");
+            Assert.True(EngineHost.RunUntil(() => GameObject.Find("SkipButton") != null, 30f));
+            Program.Handle("click SkipButton");
+            var ship = GameObject.FindWithTag("Player").transform;
+            MissionManager.ObjectiveData Current() => MissionManager.Instance.GetCurrentObjective();
+
+            ship.position = GameObject.Find("Beacon1").transform.position;
+            Assert.True(EngineHost.RunUntil(() => Current()?.id == 12));
+            for (int i = 1; i <= 3; i++) GameObject.Find($"Trainingsdrohne-{i}").GetComponent<EnemyAI>().TakeDamage(1000f);
+            Assert.True(EngineHost.RunUntil(() => Current()?.id == 13));
+            for (int i = 1; i <= 5; i++)                    // die fünf Erz-Items im Asteroidenfeld
+            {
+                Program.Handle($"click Ferro-Erz-{i}");
+                Assert.True(EngineHost.RunUntil(() => Current().id != 13 || Current().progress == i));
+            }
+            Assert.Equal(21, Current().id);
+
+            ship.position = GameObject.Find("Beacon2").transform.position;
+            Assert.True(EngineHost.RunUntil(() => GameObject.Find("FactionButton") != null));
+            Assert.True(InputLock.Instance.IsLocked);
+            Program.Handle("click FactionButton");
+            Assert.False(InputLock.Instance.IsLocked);
+            Assert.True(GameSession.Instance.TutorialDone);
         }
 
         [Theory]
