@@ -68,22 +68,28 @@ namespace Tests
             Program.Handle("click PlayButton");
             Assert.True(EngineHost.RunUntil(() => GameObject.Find("SkipButton") != null, 30f));
             Program.Handle("click SkipButton");
+            // kleine Schritte: die Mission wartet je 5 s Spielzeit aufs Backend
+            static bool Until(Func<bool> cond) => EngineHost.RunUntil(cond, 30f, 0.001f);
             var ship = GameObject.FindWithTag("Player").transform;
             MissionManager.ObjectiveData Current() => MissionManager.Instance.GetCurrentObjective();
 
             ship.position = GameObject.Find("Beacon1").transform.position;
-            Assert.True(EngineHost.RunUntil(() => Current()?.id == 12));
-            for (int i = 1; i <= 3; i++) GameObject.Find($"Trainingsdrohne-{i}").GetComponent<EnemyAI>().TakeDamage(1000f);
-            Assert.True(EngineHost.RunUntil(() => Current()?.id == 13));
+            Assert.True(Until(() => Current()?.id == 12));
+            for (int i = 1; i <= 3; i++)                    // je Abschuss eine Meldung, wie im Flug nacheinander
+            {
+                GameObject.Find($"Trainingsdrohne-{i}").GetComponent<EnemyAI>().TakeDamage(1000f);
+                Assert.True(Until(() => Current()?.id != 12 || Current().progress == i));
+            }
+            Assert.True(Until(() => Current()?.id == 13));
             for (int i = 1; i <= 5; i++)                    // die fünf Erz-Items im Asteroidenfeld
             {
                 Program.Handle($"click Ferro-Erz-{i}");
-                Assert.True(EngineHost.RunUntil(() => Current().id != 13 || Current().progress == i));
+                Assert.True(Until(() => Current()?.id != 13 || Current().progress == i));
             }
-            Assert.Equal(21, Current().id);
+            Assert.True(Until(() => Current()?.id == 21));  // Folgemission
 
             ship.position = GameObject.Find("Beacon2").transform.position;
-            Assert.True(EngineHost.RunUntil(() => GameObject.Find("FactionButton") != null));
+            Assert.True(Until(() => GameObject.Find("FactionButton") != null));
             Assert.True(InputLock.Instance.IsLocked);
             Program.Handle("click FactionButton");
             Assert.False(InputLock.Instance.IsLocked);

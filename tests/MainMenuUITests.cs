@@ -20,8 +20,6 @@ namespace Tests
         private GameObject _menu;
         private VisualElement _root;
 
-        public MainMenuUITests() => SceneLoader.ResetLoadingFlag();
-
         // Boot wie im Spiel: Session und Zustandsmaschine, dann das Menü-Objekt mit seinem UIDocument.
         private (GameSession, GameStateManager) Boot(string token)
         {

@@ -14,8 +14,6 @@ namespace Tests
     /// Hauptmenü (Job 3), Full-Screen-Menü mit SubBar (Job 5), Settings-SubBar (Job 6).
     public class MenuTests : ServerTestBase
     {
-        public MenuTests() => SceneLoader.ResetLoadingFlag();
-
         // ── Hauptmenü ────────────────────────────────────────────────────
         class Main { public GameObject main, settings; public Button play, settingsBtn; public TextMeshProUGUI welcome, status, version, feedback;
                      public FullScreenMenuControllerDynamic fs; }

@@ -18,6 +18,7 @@ namespace Tests
         protected ServerTestBase()
         {
             EngineHost.Reset();
+            SceneLoader.ResetLoadingFlag();     // ein Ladevorgang des vorigen Tests endet mit dessen Szene
             Srv = StandInServers.Start();
             PlayerPrefs.SetString("sc_auth_url", Srv.AuthUrl);
             PlayerPrefs.SetString("sc_master_url", Srv.MasterUrl);

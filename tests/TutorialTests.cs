@@ -176,9 +176,9 @@ namespace Tests
             Assert.True(session.TutorialDone);
 
             // Folgemission (navigate_to, step_order 2 → beacon2), danach Fraktionsauswahl
-            Assert.True(EngineHost.RunUntil(() => Marked(beacon2.gameObject)));
+            Assert.True(EngineHost.RunUntil(() => Marked(beacon2.gameObject), 10f, 0.001f));
             player.transform.position = beacon2.position;
-            Assert.True(EngineHost.RunUntil(() => ui.factionPanel.activeSelf));
+            Assert.True(EngineHost.RunUntil(() => ui.factionPanel.activeSelf, 10f, 0.001f));
             Assert.True(InputLock.Instance.IsLocked);
             Assert.DoesNotContain(MissionManager.Instance.GetActiveMissions(), m => m.mission_type == "tutorial");
 
