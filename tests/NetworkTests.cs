@@ -85,6 +85,12 @@ namespace Tests
             Assert.True(EngineHost.RunUntil(() => got.Count == 5));
             Assert.True(got[4].IsSystemDisconnect);
             Assert.Equal((1, 1, false), (connects, drops, chat.IsConnected));
+
+            Run(chat.ConnectAsync("new-player-token"));
+            Run(chat.ConnectAsync("new-player-token"));  // ersetzt die Verbindung: die alte Schleife meldet keinen Abbruch
+            EngineHost.Frames(30);
+            Assert.Equal((3, 1, true), (connects, drops, chat.IsConnected));
+            Assert.DoesNotContain(got.Skip(5), g => g.IsSystemDisconnect);
         }
 
         [Fact]
@@ -200,20 +206,25 @@ namespace Tests
             Assert.False(r.Reconnect.gameObject.activeSelf);
         }
 
-        [Fact]
-        public void Monitor_ChatDrop_PopupReconnectsChat_AndTheZoneLostMeanwhile()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Monitor_ChatDrop_PopupReconnectsChat_WithOrWithoutTheZoneLostMeanwhile(bool zoneLost)
         {
             var r = Monitor("sector-7");
             Srv.DropChat();
             Assert.True(PopupShown(r));
             Assert.Equal("Chat-Verbindung unterbrochen.", r.Reason.text);
-            Srv.StopZone();                          // zweiter Abbruch: kein eigenes Popup
-            Assert.True(EngineHost.RunUntil(() => EngineHost.Logs.Any(l => l.Contains("Zone-Disconnect erkannt"))));
-            Assert.Equal("Chat-Verbindung unterbrochen.", r.Reason.text);
+            if (zoneLost)
+            {
+                Srv.StopZone();                      // zweiter Abbruch: kein eigenes Popup
+                Assert.True(EngineHost.RunUntil(() => EngineHost.Logs.Any(l => l.Contains("Zone-Disconnect erkannt"))));
+                Assert.Equal("Chat-Verbindung unterbrochen.", r.Reason.text);
+                Srv.StartZone();
+            }
 
-            Srv.StartZone();
             r.Reconnect.Click();
-            Assert.True(EngineHost.RunUntil(() => r.Chat.IsConnected && r.ZoneConnects == 2));
+            Assert.True(EngineHost.RunUntil(() => r.Chat.IsConnected && r.ZoneConnects == (zoneLost ? 2 : 1)));
             Assert.False(r.Panel.activeSelf);
 
             Srv.StopZone();                          // ein späterer Ausfall zeigt wieder ein Popup

@@ -137,6 +137,8 @@ namespace BrasaVia.Network
             // One receive call reads at most 8192 bytes, and EndOfMessage is not checked, so a
             // longer message arrives as separate fragments that are each parsed on their own.
             var buf = new byte[8192];
+            // Die Schleife merkt sich ihren Socket: ersetzt ConnectAsync ihn, meldet sie keinen Abbruch mehr.
+            var ws = _ws;
             try
             {
                 // _cts is re-read each pass because Disconnect nulls it from another call path.
@@ -154,6 +156,7 @@ namespace BrasaVia.Network
             catch (OperationCanceledException) { }
             catch (Exception e) { Debug.LogWarning("[ChatClient] Receive-Schleife beendet: " + e.Message); }
             Debug.Log("[ChatClient] Getrennt.");
+            if (_ws != null && _ws != ws) return;
             // A marker message is queued so listeners of OnMessageReceived learn of the drop in
             // order with the messages before it.
             _incoming.Enqueue(new ChatMessageData { IsSystemDisconnect = true });
