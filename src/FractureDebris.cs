@@ -162,4 +162,27 @@ public class FractureDebris : MonoBehaviour
 
     }
 
+    
+
+    /// <summary>
+    /// rend.materials hat ab StartFade eigene Material-Instanzen angelegt; sie gehen mit dem Objekt.
+    /// </summary>
+    void OnDestroy()
+
+    {
+
+        if (!_fading) return;
+
+        foreach (Renderer rend in _renderers)
+
+        {
+
+            if (rend == null) continue;
+
+            foreach (Material mat in rend.materials) Destroy(mat);
+
+        }
+
+    }
+
 }

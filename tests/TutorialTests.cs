@@ -279,6 +279,10 @@ namespace Tests
             h.ClearHighlight();
             EngineHost.Frames(2);
             Assert.False(frame.gameObject.activeSelf || tip.activeSelf);
+
+            h.SetSerialized("highlightFrame", null);        // ohne Rahmen: der Tooltip erscheint trotzdem
+            h.Highlight("health_bar", "y");
+            Assert.True(tip.activeSelf);
         }
     }
 }

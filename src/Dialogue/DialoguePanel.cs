@@ -151,7 +151,9 @@ namespace BrasaVia.Dialogue
         private void OnSkip()
         {
             _skipAllRequested = true;
-            // Advance is set as well, so that a ShowNode waiting at WaitUntil returns at once.
+            // Advance and the typewriter skip are set as well, so that a ShowNode still typing or
+            // waiting at WaitUntil returns at once.
+            _typewriterSkip = true;
             _advanceRequested = true;
             OnSkipClicked?.Invoke();
         }

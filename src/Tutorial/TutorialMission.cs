@@ -215,9 +215,10 @@ namespace BrasaVia.Tutorial
 
         private void OnObjectiveCompleted(MissionManager.ObjectiveData objective)
         {
-            // Unlike activation, there is no tutorial-membership check here; any completed
-            // objective with a matching type clears beacons, the highlight or the spawner.
-            if (objective == null) return;
+            // As on activation, only objectives of the cached tutorial mission clear beacons, the
+            // highlight or the spawner.
+            if (_tutorialMission == null || objective == null) return;
+            if (_tutorialMission.objectives?.Any(o => o.id == objective.id) != true) return;
 
             Debug.Log($"[TutorialMission] Objective abgeschlossen: {objective.description}");
 

@@ -89,10 +89,9 @@ namespace BrasaVia.Tutorial
             if (tooltipText != null) tooltipText.text = text;
 
             // Highlight-Frame für das Ziel-Element anzeigen
-            if (!string.IsNullOrEmpty(uiKey) && _lookup.TryGetValue(uiKey, out var target))
+            // Ohne Rahmen bleibt es beim Tooltip und dem Overlay, wie im else-Zweig und in ClearHighlight.
+            if (highlightFrame != null && !string.IsNullOrEmpty(uiKey) && _lookup.TryGetValue(uiKey, out var target))
             {
-                // highlightFrame is not null-checked here, unlike the else branch and
-                // ClearHighlight.
                 highlightFrame.gameObject.SetActive(true);
                 highlightFrame.position = target.position;
                 // Adds 8 px padding per side, e.g. 200×40 becomes 216×56; this uses sizeDelta, so
