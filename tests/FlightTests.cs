@@ -85,7 +85,7 @@ namespace Tests
             Mouse.current.SetDelta(new Vector2(60f, -30f));
             EngineHost.Frame();
             Assert.True(crosshair.activeSelf);
-            Assert.Equal(new Vector2(2f, -1f), rect.anchoredPosition); // Delta × 2 × 1/60
+            Assert.Equal(new Vector2(120f, -60f), rect.anchoredPosition); // Delta × 2, bei jeder Bildrate
 
             Mouse.current.SetDelta(new Vector2(1e7f, 0f));
             EngineHost.Frame();

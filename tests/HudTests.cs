@@ -137,6 +137,7 @@ namespace Tests
             CombatTests.Body("Rock", "Untagged", 8, new Vector3(300, 0, 0));
             CombatTests.Body("FarEnemy", "Enemy", 7, new Vector3(0, 0, 3000));
             new GameObject("Station") { tag = "Station" }.AddComponent<RadarBlipMarker>().blipType = RadarBlipType.Station;
+            new GameObject("Depot") { tag = "Station" }.transform.position = new Vector3(0, 0, -200); // nur der Tag
             var radar = Ui<RadarUI>("Radar");
             radar.radarContainer = Ui<RectTransform>("Container");
             radar.radarBackground = Ui<Image>("Background");
@@ -147,7 +148,7 @@ namespace Tests
 
             EngineHost.Frames(20);
             var blips = radar.radarBackground.GetComponentsInChildren<RadarBlip>();
-            Assert.Equal(new[] { "A(Clone)", "E(Clone)", "S(Clone)" }, blips.Select(b => b.name).OrderBy(n => n));
+            Assert.Equal(new[] { "A(Clone)", "E(Clone)", "S(Clone)", "S(Clone)" }, blips.Select(b => b.name).OrderBy(n => n));
             var e = blips.Single(b => b.name == "E(Clone)");
             Near(new Vector2(0, 15), e.GetComponent<RectTransform>().anchoredPosition);
 
@@ -162,7 +163,7 @@ namespace Tests
 
             UnityEngine.Object.Destroy(enemy);
             EngineHost.Frames(20);
-            Assert.Equal(2, radar.radarBackground.GetComponentsInChildren<RadarBlip>().Length);
+            Assert.Equal(3, radar.radarBackground.GetComponentsInChildren<RadarBlip>().Length);
 
             radar.sectorMapButton.Click();
             Assert.True(map.IsOpen);
@@ -393,6 +394,10 @@ namespace Tests
             EngineHost.DefineScene("Game", null);
             EngineHost.LoadScene("Game");
             Assert.False(camListener.enabled);
+            Assert.True(p.GetComponent<AudioListener>().enabled);
+            EngineHost.DefineScene("Hangar", () => new GameObject("PersistentUI").AddComponent<PersistentUIManager>());
+            EngineHost.LoadScene("Hangar");                  // ihre Kopie zerstört sich, der Ton bleibt beim Original
+            EngineHost.Frame();
             Assert.True(p.GetComponent<AudioListener>().enabled);
             Assert.Equal((cam, RenderMode.ScreenSpaceCamera, 100, 200), (p.combatCanvas.worldCamera, p.combatCanvas.renderMode, p.combatCanvas.sortingOrder, p.topBarCanvas.sortingOrder));
         }

@@ -197,6 +197,8 @@ namespace Tests
             Assert.False(f.questPanel.activeSelf);
             f.quests.button.Click(); // der Button ist vermerkt: der nächste Klick öffnet wieder
             Assert.True(f.questPanel.activeSelf);
+            f.fs.OpenWithSubmenu(MenuButtonType.Quests); // schon offen: bleibt offen
+            Assert.True(f.questPanel.activeSelf);
         }
 
         // ── Settings-SubBar ──────────────────────────────────────────────

@@ -154,9 +154,7 @@ namespace BrasaVia.UI
                     client.ConnectAsync(sess.Token);
                 }
 
-                // This handler is a lambda, so OnDestroy cannot remove it the way it removes the
-                // other two.
-                client.OnDisconnected += () => SetStatus("Getrennt …");
+                client.OnDisconnected += OnChatDisconnected;
             }
             else
             {
@@ -186,8 +184,11 @@ namespace BrasaVia.UI
                 // window.
                 ChatClient.Instance.OnMessageReceived -= OnMsg;
                 ChatClient.Instance.OnConnected       -= OnChatConnected;
+                ChatClient.Instance.OnDisconnected    -= OnChatDisconnected;
             }
         }
+
+        private void OnChatDisconnected() => SetStatus("Getrennt …");
 
         private void OnChatConnected()
         {

@@ -185,8 +185,9 @@ namespace BrasaVia.UI
                 // Fallback: Statisches Submenu
                 ShowSubmenu(menuButton.submenuPanel);
                 // ShowSubmenu has already closed any other submenu or sub bar, so only this
-                // button's panel is open after this.
-                _currentActiveMenuButton = menuButton;
+                // button's panel is open after this; if its toggle closed a shared panel, no
+                // button is recorded and the next click opens it again.
+                if (menuButton.submenuPanel.activeSelf) _currentActiveMenuButton = menuButton;
             }
             else
             {
@@ -311,8 +312,10 @@ namespace BrasaVia.UI
         public void OpenWithSubmenu(MenuButtonType buttonType)
         {
             // Activating the object runs OnEnable first, which closes all submenus, before the
-            // requested submenu is opened below.
+            // requested submenu is opened below; a menu already open is closed down the same way,
+            // so ShowSubmenu's toggle never closes the requested panel.
             gameObject.SetActive(true);
+            HideAllSubmenus();
 
             // Finde Button mit diesem Typ
             var menuButton = _allMenuButtons.FirstOrDefault(mb => mb.buttonType == buttonType);

@@ -232,6 +232,8 @@ namespace BrasaVia.UI
 
         private void OnEnable()
         {
+            // Eine Kopie, die sich in Awake schon zerstört, meldet sich nirgends an.
+            if (Instance != this) return;
             SceneManager.sceneLoaded += OnSceneLoaded;
             DialogueManager.OnDialogueStarted += OnDialogueStarted;
             DialogueManager.OnDialogueFinished += OnDialogueFinished;

@@ -107,9 +107,12 @@ namespace BrasaVia.UI
             PopulateContainer(allQuestContainer,        all,       allCountText,       C_ACTIVE_DOT);
             PopulateContainer(completedQuestContainer,  completed, completedCountText, C_COMPLETED_DOT);
 
-            // Hervorhebung erhalten falls aktuell eine Quest ausgewählt ist
+            // Hervorhebung und Details erhalten falls aktuell eine Quest ausgewählt ist
             if (_selectedQuest != null)
+            {
                 UpdateRowHighlights();
+                ShowDetail(_selectedQuest);
+            }
         }
 
         // ── Listen-Aufbau ─────────────────────────────────────────────────
@@ -191,7 +194,8 @@ namespace BrasaVia.UI
             // ── Button auf der Row-GO ──
             var btn    = rowGO.AddComponent<Button>();
             var colors = btn.colors;
-            colors.normalColor      = Color.clear;
+            // Der Button multipliziert die Farbe des Hintergrunds: Weiß lässt sie unverändert
+            colors.normalColor      = Color.white;
             colors.highlightedColor = new Color(1f, 1f, 1f, 0.07f);
             colors.pressedColor     = new Color(1f, 1f, 1f, 0.15f);
             btn.colors = colors;

@@ -244,8 +244,9 @@ namespace BrasaVia.UI
                     if (cached.Value != null && cached.Value.gameObject != null)
                     {
                         UnityEngine.Object.Destroy(cached.Value.gameObject);
-                        _blips.Remove(cached.Value);
                     }
+                    // Auch ein Blip, der sich schon selbst zerstört hat, verlässt die Liste.
+                    _blips.Remove(cached.Value);
                     toRemove.Add(cached.Key);
                 }
             }
@@ -282,10 +283,13 @@ namespace BrasaVia.UI
                         {
                             blipType = RadarBlipType.Asteroid;
                         }
+                        else if (target.CompareTag("Station"))
+                        {
+                            // Über den Tag gefundene Stationen ohne Marker und ohne gescannten Layer
+                            blipType = RadarBlipType.Station;
+                        }
                         else
                         {
-                            // Targets found by tag that have no marker and are on neither layer,
-                            // such as stations, are shown as enemies.
                             blipType = RadarBlipType.Enemy; // Default
                         }
                     }

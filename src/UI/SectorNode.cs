@@ -76,7 +76,9 @@ namespace BrasaVia.UI
         void Awake()
         {
             // Versuche Button zu finden (auf sich selbst oder in Kindern)
-            _button = GetComponent<Button>() ?? GetComponentInChildren<Button>();
+            // Unitys null-Vergleich statt ??: ein fehlendes Component ist im Editor ein Platzhalter-Objekt
+            _button = GetComponent<Button>();
+            if (_button == null) _button = GetComponentInChildren<Button>();
             if (_button != null)
             {
                 _button.onClick.AddListener(OnClick);

@@ -59,9 +59,8 @@ namespace BrasaVia.UI
                 if (mouse != null && crosshairRect != null)
                 {
                     Vector2 mouseDelta = mouse.delta.ReadValue();
-                    // The mouse delta is already per frame, so multiplying by deltaTime also makes
-                    // the crosshair speed depend on frame rate.
-                    _crosshairOffset += mouseDelta * crosshairSensitivity * Time.deltaTime;
+                    // The mouse delta is already per frame, so it is not scaled by deltaTime.
+                    _crosshairOffset += mouseDelta * crosshairSensitivity;
                     
                     // Offset begrenzen (im Screen)
                     float maxRadius = Screen.width * 0.4f;

@@ -42,6 +42,9 @@ namespace BrasaVia.UI
         private GameObject _activeRing;
         private Transform  _currentTarget;
         private Camera     _cam;
+        private float      _spinAngle;
+        // Material des prozeduralen Rings: Destroy des Rings nimmt es nicht mit
+        private Material   _ringMaterial;
 
         private void Awake()
         {
@@ -146,8 +149,9 @@ namespace BrasaVia.UI
             if (toCamera != Vector3.zero)
                 _activeRing.transform.rotation = Quaternion.LookRotation(-toCamera);
 
-            // Langsames Spin
-            _activeRing.transform.Rotate(Vector3.forward, spinSpeed * Time.deltaTime, Space.Self);
+            // Langsames Spin: der Winkel läuft weiter, da die Rotation oben jeden Frame neu gesetzt wird
+            _spinAngle += spinSpeed * Time.deltaTime;
+            _activeRing.transform.Rotate(Vector3.forward, _spinAngle, Space.Self);
 
             // Skalierung nach Target-Größe + Puls
             float size  = Mathf.Max(GetTargetBoundsRadius(_currentTarget) * 2f * sizeOffset, minSize);
@@ -171,6 +175,7 @@ namespace BrasaVia.UI
             // The ring is a separate root object, not a child of this component, so it has to be
             // destroyed explicitly here.
             if (_activeRing != null) Destroy(_activeRing);
+            if (_ringMaterial != null) Destroy(_ringMaterial);
         }
 
         // ------------------------------------------------------------------
@@ -183,6 +188,7 @@ namespace BrasaVia.UI
             if (_activeRing != null)
             {
                 Destroy(_activeRing);
+                if (_ringMaterial != null) Destroy(_ringMaterial);
                 _activeRing = null;
             }
 
@@ -236,7 +242,7 @@ namespace BrasaVia.UI
             line.shadowCastingMode   = UnityEngine.Rendering.ShadowCastingMode.Off;
             line.receiveShadows      = false;
 
-            Material m = BuildRingMaterial(isHostile);
+            Material m = _ringMaterial = BuildRingMaterial(isHostile);
             line.material = m;
 
             for (int i = 0; i < 48; i++)
